@@ -1,0 +1,12 @@
+namespace Fiscal.Briririx.Data
+{
+    /// <summary>
+    /// Values match SmFptrConst PortTypeSerial, PortTypeBluetooth and PortTypeSocket (0–2).
+    /// </summary>
+    public enum PortType
+    {
+        Serial = 0,
+        Bluetooth = 1,
+        Socket = 2
+    }
+}

@@ -1,0 +1,11 @@
+namespace Database.Mobile
+{
+    /// <summary>
+    /// Tells Database whether to run version checks or the create step.
+    /// </summary>
+    public enum DatabaseFileOpenningType
+    {
+        JustOpened,
+        CreatedAndOpened
+    }
+}

@@ -1,0 +1,30 @@
+using Fiscal.Briririx.Data;
+using Fiscal.Briririx.PlatformDepended;
+
+namespace Fiscal.Briririx.Windows.PlatformDepended
+{
+    /// <summary>
+    /// Turns a JavaPOS exception into the platform-neutral one, so callers never have to reference
+    /// Java types.
+    /// </summary>
+    internal sealed class WindowsJposException : JposException
+    {
+        readonly jpos.JposException _innerException;
+        
+        /// <summary>
+        /// The message casts both codes to the shared enums, giving readable names where they
+        /// match, e.g. "106, 1" where they do not.
+        /// </summary>
+        public WindowsJposException(jpos.JposException innerException)
+            : base(
+                string.Format("{0}, {1}", (JposConst)innerException.getErrorCode(), (FiscalPrinterConst)innerException.getErrorCodeExtended()),
+                innerException)
+        {
+            _innerException = innerException;
+        }
+
+        public override int ErrorCode => _innerException.getErrorCode();
+
+        public override int ErrorCodeExtended => _innerException.getErrorCodeExtended();
+    }
+}
