@@ -39,6 +39,18 @@ namespace Fiscal.Windows {
         
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string VikiPrintConnectSettings {
+            get {
+                return ((string)(this["VikiPrintConnectSettings"]));
+            }
+            set {
+                this["VikiPrintConnectSettings"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("True")]
         public bool PrintDocumentOnOpenSession {
             get {

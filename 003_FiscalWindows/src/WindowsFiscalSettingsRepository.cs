@@ -51,7 +51,17 @@ namespace Fiscal.Windows
                 ShtrihConnectSettingsChanged?.Invoke(this, EventArgs.Empty);
             }
         }
-        public string VikiPrintConnectSettings { get; set; }
+        public string VikiPrintConnectSettings {
+            get {
+                return FiscalSettingsStorage.Default.VikiPrintConnectSettings;
+            }
+            set {
+                if (FiscalSettingsStorage.Default.VikiPrintConnectSettings == value) return;
+                FiscalSettingsStorage.Default["VikiPrintConnectSettings"] = value;
+                FiscalSettingsStorage.Default.Save();
+                VikiPrintConnectSettingsChanged?.Invoke(this, EventArgs.Empty);
+            }
+        }
 
         public bool PrintDocumentOnOpenSession {
             get {

@@ -13,14 +13,14 @@ namespace Fiscal.Lanvarel
       {
          switch (@this)
          {
-            case Fiscal.Data.TaxNumber.v0: return TaxNum._NO;
-            case Fiscal.Data.TaxNumber.v1: return TaxNum._0;
-            case Fiscal.Data.TaxNumber.v2: return TaxNum._10;
-            case Fiscal.Data.TaxNumber.v3: return TaxNum._18;
-            // Both v0 and v4 land on _NO, so the mapping is not reversible.
-            case Fiscal.Data.TaxNumber.v4: return TaxNum._NO;
-            case Fiscal.Data.TaxNumber.v5: return TaxNum._10_110;
-            case Fiscal.Data.TaxNumber.v6: return TaxNum._18_118;
+            case Fiscal.Data.TaxNumber.TaxVatByDepartment: return TaxNum._NO;
+            case Fiscal.Data.TaxNumber.TaxVat0: return TaxNum._0;
+            case Fiscal.Data.TaxNumber.TaxVat10: return TaxNum._10;
+            case Fiscal.Data.TaxNumber.TaxVat18: return TaxNum._18;
+            // Both TaxVatByDepartment and TaxVatNo land on _NO, so the mapping is not reversible.
+            case Fiscal.Data.TaxNumber.TaxVatNo: return TaxNum._NO;
+            case Fiscal.Data.TaxNumber.TaxVat110: return TaxNum._10_110;
+            case Fiscal.Data.TaxNumber.TaxVat118: return TaxNum._18_118;
             // The argument passed is the type name rather than the parameter name, so the
             // exception's ParamName reads "TaxNumber".
             default: throw new ArgumentOutOfRangeException(nameof(Fiscal.Data.TaxNumber));

@@ -194,7 +194,7 @@ namespace Fiscal.Data
             ResultCode resultCode,
             int rawResultCode,
             string resultDescription,
-            string badParamDescription)
+            string badParamDescription = null)
         {
            return new FiscalResult(resultCode, rawResultCode, resultDescription, badParamDescription);
         }
@@ -208,7 +208,7 @@ namespace Fiscal.Data
             ResultCode resultCode,
             int rawResultCode,
             string resultDescription,
-            string badParamDescription)
+            string badParamDescription = null)
         {
             // A failed typed result carries default(T), which is null for reference types, so
             // check Code before reading Value.

@@ -1,0 +1,6 @@
+namespace Fiscal.Modulkassa
+{
+    public interface IModulkassaFiscalService : ILocalFiscalService
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Fiscal.Lanvarel
+{
+   public interface ILanvarelFiscalService : ILocalFiscalService
+   {
+   }
+}

@@ -1,0 +1,23 @@
+#!/bin/bash
+# Builds the solution and the native stand-ins, runs the tests under Mono, and prints
+# "N passed, N failed" last; exits non-zero when a test fails.
+set -e -o pipefail
+cd "$(dirname "$0")"
+dotnet build Enterprise.slnx -nologo -v q
+for out in tests/bin/Debug/net48 example/bin/Debug/net48; do
+    [ -d "$out" ] || continue
+    for stub in stubs/*/; do
+        ls "$stub"*.c > /dev/null 2>&1 || continue
+        gcc -shared -fPIC -o "$out/lib$(basename "$stub").so" "$stub"*.c
+    done
+done
+runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
+log=$(mktemp)
+# User settings written by the tests stay in a throw-away home.
+export HOME=$(mktemp -d)
+unset XDG_CONFIG_HOME XDG_DATA_HOME
+status=0
+(cd tests/bin/Debug/net48 && xvfb-run -a mono "$runner" Tests.dll -noshadow) | tee "$log" || status=$?
+awk '/Total:/ { gsub(",", ""); for (i = 1; i <= NF; i++) v[$i] = $(i + 1) }
+     END { print v["Total:"] - v["Failed:"] - v["Skipped:"] - v["Errors:"] " passed, " v["Failed:"] + v["Errors:"] " failed" }' "$log"
+exit $status
