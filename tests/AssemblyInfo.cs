@@ -1,0 +1,4 @@
+using Xunit;
+
+// The stand-ins read STUB_JOURNAL and some jobs change the working directory: one test at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
