@@ -203,11 +203,11 @@ namespace Database.Mobile.Sqlite
                 throw new ArgumentException(nameof(columnType));
             }
 
-            // The declared type must equal columnType exactly as stored, for example "integer"
-            // matches but "INTEGER" does not.
+            // The declared type must equal columnType ignoring case: SQLite reports a column
+            // declared "integer" as "INTEGER".
             return @this
                 .Query<PragmaTableInfoRow>("PRAGMA table_info(" + QuoteIdentifier(tableName) + ")")
-                .Any(t => t.name == columnName && t.type == columnType);
+                .Any(t => t.name == columnName && string.Equals(t.type, columnType, StringComparison.OrdinalIgnoreCase));
         }
 
         public static int DropTable(this SQLiteConnection @this, string tableName)

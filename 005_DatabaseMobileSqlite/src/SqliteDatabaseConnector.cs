@@ -29,7 +29,7 @@ namespace Database.Mobile.Sqlite
             
 
             return new ConnectToDatabaseResult<SQLiteConnectionWithLock>(
-                databaseFileExists ? DatabaseFileOpenningType.OpenedExistingFile : DatabaseFileOpenningType.CreatedNewFile,
+                databaseFileExists ? DatabaseFileOpenningType.JustOpened : DatabaseFileOpenningType.CreatedAndOpened,
                 connectionWithLock);
         }
     }
