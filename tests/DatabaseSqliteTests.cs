@@ -86,12 +86,15 @@ namespace Tests
 
         private sealed class Migration3 : SQLiteMigration
         {
-            public Migration3(IMigration<SQLiteConnectionWithLock> prev) : base(prev)
-            {
-            }
+            private readonly List<int> _ran;
+
+            public Migration3(IMigration<SQLiteConnectionWithLock> prev, List<int> ran) : base(prev) => _ran = ran;
 
             protected override void MigrateImpl(SQLiteConnection database)
-                => database.Insert(new Item { Name = "added by 3" });
+            {
+                _ran.Add(3);
+                database.Insert(new Item { Name = "added by 3" });
+            }
         }
 
         private string DbPath => Path.Combine(_dir, "shop.db");
@@ -105,7 +108,7 @@ namespace Tests
             }
             if (toVersion >= 3)
             {
-                chain = new Migration3(chain);
+                chain = new Migration3(chain, _ran);
             }
             if (toVersion >= 4)
             {
@@ -155,27 +158,24 @@ namespace Tests
         public void UpgradeRunsExactlyTheMissingStepsEachInItsOwnTransaction()
         {
             Assert.Equal(1, OpenAndGetVersion(1));
-
-            Assert.Equal(3, OpenAndGetVersion(3));
+            Assert.Equal(2, OpenAndGetVersion(2));
             Assert.Equal(new[] { 2 }, _ran);
+
+            // Step 3 commits, step 4 fails and leaves the file at version 3.
+            _ran.Clear();
+            Assert.Equal("step 4 fails", Assert.Throws<InvalidOperationException>(() => OpenAndGetVersion(4)).Message);
+            Assert.Equal(new[] { 3, 4 }, _ran);
             using (var db = OpenFile(DbPath))
             {
+                Assert.Equal(3, db.Table<DataBaseSettings>().Single().DataBaseVersion);
                 Assert.True(db.IsColumnExists("Item", "Price", SQLiteConnectionExtensions.BigIntType));
+                Assert.False(db.IsColumnExists("Item", "Weight"));
                 Assert.Equal("added by 3", db.Table<Item>().Single().Name);
             }
 
             _ran.Clear();
             Assert.Equal(3, OpenAndGetVersion(3));
             Assert.Empty(_ran);
-
-            var error = Assert.Throws<InvalidOperationException>(() => OpenAndGetVersion(4));
-            Assert.Equal("step 4 fails", error.Message);
-            Assert.Equal(new[] { 4 }, _ran);
-            using (var db = OpenFile(DbPath))
-            {
-                Assert.Equal(3, db.Table<DataBaseSettings>().Single().DataBaseVersion);
-                Assert.False(db.IsColumnExists("Item", "Weight"));
-            }
         }
 
         [Fact]
@@ -252,12 +252,9 @@ namespace Tests
 
                 // Same-named properties of the same type are copied, the callback sets the rest.
                 db.ConvertTableEntity<Item, Goods>((Item item, Goods goods) => goods.Count = item.Count + " pcs");
-                db.RenameTable("Goods", "Item");
-                Assert.False(db.IsTableExists("Goods"));
-                var goodsRows = db.Query<Goods>("SELECT * FROM Item ORDER BY Id");
-                Assert.Equal(new[] { "1 tea 2 pcs", "2 milk 5 pcs" }, goodsRows.Select(g => g.Id + " " + g.Name + " " + g.Count));
+                Assert.False(db.IsTableExists<Item>());
+                Assert.Equal(new[] { "1 tea 2 pcs", "2 milk 5 pcs" }, db.Table<Goods>().ToList().Select(g => g.Id + " " + g.Name + " " + g.Count));
 
-                db.RenameTable("Item", "Goods");
                 db.ConvertTableEntity<Goods, Item>(goods => new Item { Id = goods.Id * 10, Name = goods.Name.ToUpper() });
                 Assert.False(db.IsTableExists<Goods>());
                 Assert.Equal(new[] { "10 TEA", "20 MILK" }, db.Table<Item>().ToList().Select(i => i.Id + " " + i.Name));
