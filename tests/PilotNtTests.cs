@@ -168,7 +168,7 @@ namespace Tests
             Assert.Equal(2, cardType);
             Assert.NotEqual(0, Api.ctxGetString(ctx, PilotNtApi.EParameterName.PAR_PAN, ref pan, 20));
             Assert.Equal($"ctxSetString ctx={ctx} name=2 str=4276380012345678 -> 0", Journal()[1]);
-            Assert.Equal($"ctxFree ctx={ctx}", Journal().Reverse().Skip(1).First());
+            Assert.Equal($"ctxFree ctx={ctx}", Journal().AsEnumerable().Reverse().Skip(1).First());
         }
     }
 }
