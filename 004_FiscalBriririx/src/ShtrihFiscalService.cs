@@ -159,8 +159,8 @@ namespace Fiscal.Briririx
                             GetInternalString(fiscalFormatedString.String,
                             fiscalFormatedString.AlignCenter,
                             fiscalFormatedString.ExtendChars,
-                            _printer.GetTextLength(fiscalFormatedString.ExtendChars ? FontNumber.ExtendedFont : FontNumber.NormalFont)),
-                            fiscalFormatedString.ExtendChars ? FontNumber.ExtendedFont : FontNumber.NormalFont);
+                            _printer.GetTextLength(fiscalFormatedString.ExtendChars ? FontNumber.DoubleFont : FontNumber.NormalFont)),
+                            fiscalFormatedString.ExtendChars ? FontNumber.DoubleFont : FontNumber.NormalFont);
                     }
                     // Width in normal-font characters, shared by all centred receipt info lines
                     // below.
@@ -258,16 +258,16 @@ namespace Fiscal.Briririx
                             case PaymentType.Cash:
                                 paymentTypeDescription = FiscalStrings.ByCash;
                                 break;
-                            case PaymentType.AdvancePayment:
+                            case PaymentType.Advance:
                                 paymentTypeDescription = FiscalStrings.ByAdvance;
                                 break;
-                            case PaymentType.ByCurrency:
+                            case PaymentType.Other:
                                 paymentTypeDescription = FiscalStrings.ByOther;
                                 break;
-                            case PaymentType.ElectronicallyByCard:
+                            case PaymentType.PayCard:
                                 paymentTypeDescription = FiscalStrings.ByPayCard;
                                 break;
-                            case PaymentType.ProvisionOfCredit:
+                            case PaymentType.Credit:
                                 paymentTypeDescription = FiscalStrings.ByCredit;
                                 break;
                             default:
@@ -286,8 +286,8 @@ namespace Fiscal.Briririx
                             GetInternalString(fiscalFormatedString.String,
                             fiscalFormatedString.AlignCenter,
                             fiscalFormatedString.ExtendChars,
-                            _printer.GetTextLength(fiscalFormatedString.ExtendChars ? FontNumber.ExtendedFont : FontNumber.NormalFont)),
-                            fiscalFormatedString.ExtendChars ? FontNumber.ExtendedFont : FontNumber.NormalFont);
+                            _printer.GetTextLength(fiscalFormatedString.ExtendChars ? FontNumber.DoubleFont : FontNumber.NormalFont)),
+                            fiscalFormatedString.ExtendChars ? FontNumber.DoubleFont : FontNumber.NormalFont);
                     }
                     // A value containing '@' is sent as an email address; anything else is sent as
                     // a phone number.
@@ -374,7 +374,7 @@ namespace Fiscal.Briririx
                     {
                         // GetStatusSync takes _locker again; this works because Monitor locks are
                         // reentrant on the same thread.
-                        FiscalResult<Data.Status> status = GetStatusSync();
+                        FiscalResult<Fiscal.Data.Status> status = GetStatusSync();
                         if (status.Code == ResultCode.Ok)
                         {
                             return status;
@@ -451,7 +451,7 @@ namespace Fiscal.Briririx
                                     headerLine.AlignCenter,
                                     headerLine.ExtendChars, 
                                     _printer.GetTextLength(headerLine.ExtendChars 
-                                        ? FontNumber.ExtendedFont
+                                        ? FontNumber.DoubleFont
                                         : FontNumber.NormalFont)), 
                                 headerLine.ExtendChars);
                         }
@@ -468,7 +468,7 @@ namespace Fiscal.Briririx
                                     trailerLine.AlignCenter, 
                                     trailerLine.ExtendChars,
                                     _printer.GetTextLength(trailerLine.ExtendChars 
-                                        ? FontNumber.ExtendedFont 
+                                        ? FontNumber.DoubleFont 
                                         : FontNumber.NormalFont)), 
                                 trailerLine.ExtendChars);
                         }
@@ -491,8 +491,8 @@ namespace Fiscal.Briririx
         }
 
         /// <summary>
-        /// Maps device errors to ResultCode. Extended error 224 is reported as InWrongMode and
-        /// every other extended code as Error.
+        /// Maps device errors to ResultCode. Extended error 224 is reported as OverSessionError and
+        /// every other extended code as OtherError.
         /// </summary>
         private static ResultCode GetResultCode(JposException jposException)
         {
@@ -502,11 +502,11 @@ namespace Fiscal.Briririx
                     return ResultCode.Ok;
                 case JposConst.JposEExtended:
                     if (jposException.ErrorCodeExtended == 224)
-                        return ResultCode.InWrongMode;
+                        return ResultCode.OverSessionError;
                     else
-                        return ResultCode.Error;
+                        return ResultCode.OtherError;
                 default:
-                    return ResultCode.Error;
+                    return ResultCode.OtherError;
             }
         }
 
@@ -695,7 +695,7 @@ namespace Fiscal.Briririx
                 {
                     return RunFiscalOperation(() =>
                     {
-                        var cash = _printer.ReadCashRegister(0);
+                        var cash = _printer.ReadCashRegister(241);
                         // The register value comes in device units and is scaled back, for example
                         // 1250 with 2 places gives 12.50.
                         return ToMoney(cash.Value);
@@ -708,7 +708,7 @@ namespace Fiscal.Briririx
         /// Получение состояния ККМ.
         /// </summary>
         /// <returns></returns>
-        public Task<FiscalResult<Data.Status>> GetStatus()
+        public Task<FiscalResult<Fiscal.Data.Status>> GetStatus()
         {
             // Runs GetStatusSync on a task; that method takes the lock itself.
             return Task.Factory.StartNew(GetStatusSync);
@@ -930,6 +930,26 @@ namespace Fiscal.Briririx
             return _nullFiscalService.GetAtol10Parities();
         }
 
+        public Task<FiscalResult> FiscalModeRegister(FiscalRegistrationData fiscalRegistrationData)
+        {
+            return _nullFiscalService.FiscalModeRegister(fiscalRegistrationData);
+        }
+
+        public Task<FiscalResult> FiscalModeCorrectRegistration(FiscalRegistrationData fiscalRegistrationData)
+        {
+            return _nullFiscalService.FiscalModeCorrectRegistration(fiscalRegistrationData);
+        }
+
+        public Task<FiscalResult> FiscalModeCloseArchive()
+        {
+            return _nullFiscalService.FiscalModeCloseArchive();
+        }
+
+        public Task<FiscalResult> CorrectionReceipt(ReceiptCorrectionData receiptCorrectionData, bool needPrint)
+        {
+            return _nullFiscalService.CorrectionReceipt(receiptCorrectionData, needPrint);
+        }
+
         #endregion
         #region Реализация <see cref="IDisposable"/> 
 
@@ -946,13 +966,13 @@ namespace Fiscal.Briririx
         /// Синхронная операция получения состояния ККМ.
         /// </summary>
         /// <returns></returns>
-        private FiscalResult<Data.Status> GetStatusSync()
+        private FiscalResult<Fiscal.Data.Status> GetStatusSync()
         {
             lock (_locker)
             {
                 return RunFiscalOperation(() =>
                 {
-                    return new Data.Status(_printer.DayOpened);
+                    return new Fiscal.Data.Status(_printer.DayOpened);
 
                 });
             }

@@ -3,7 +3,7 @@ namespace Fiscal.Briririx.Data
     /// <summary>
     /// Defaults: Serial port, Protocol1, 115200 baud, baud search on, port search off.
     /// </summary>
-    public sealed class BriririxSettings
+    public sealed class ShtrihSettings
     {
         public PortType PortType { get; set; }
         public string PortName { get; set; } = string.Empty;

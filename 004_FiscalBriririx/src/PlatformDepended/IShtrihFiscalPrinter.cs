@@ -5,13 +5,13 @@ namespace Fiscal.Briririx.PlatformDepended
     /// <summary>
     /// Follows UnifiedPOS order: Open, then Claim, then set DeviceEnabled before any printing.
     /// </summary>
-    public interface IBriririxFiscalPrinter
+    public interface IShtrihFiscalPrinter
     {
         object PlatformObject { get; }
         IJposEntryRegistry JposEntryRegistry { get; }
 
 
-        void ConfigurePortType(IJposEntry jposEntry, BriririxSettings briririxSettings);
+        void ConfigurePortType(IJposEntry jposEntry, ShtrihSettings shtrihSettings);
         void ResetPrinter();
 
         FiscalPrinterConst FiscalReceiptType { get; set; }

@@ -1,0 +1,6 @@
+namespace Fiscal.Briririx
+{
+    public interface IShtrihFiscalService : ILocalFiscalService
+    {
+    }
+}
