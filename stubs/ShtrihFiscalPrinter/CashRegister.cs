@@ -11,7 +11,7 @@ namespace com.shtrih.fiscalprinter.command
         private readonly int _number;
         private long _value;
 
-        public CashRegister(int number, long value)
+        internal CashRegister(int number, long value)
         {
             _number = number;
             _value = value;

@@ -13,7 +13,7 @@ namespace jpos.config
             internal string Name;
             internal object Value;
 
-            public Prop(string name, object value)
+            internal Prop(string name, object value)
             {
                 Name = name;
                 Value = value;
@@ -33,7 +33,7 @@ namespace jpos.config
         private readonly List<Prop> _props = new List<Prop>();
         internal readonly string LogicalName;
 
-        public JposEntry(string logicalName)
+        internal JposEntry(string logicalName)
         {
             LogicalName = logicalName;
         }

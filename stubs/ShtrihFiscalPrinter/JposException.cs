@@ -9,7 +9,7 @@ namespace jpos
         private readonly int _errorCode;
         private readonly int _errorCodeExtended;
 
-        public JposException(int errorCode, int errorCodeExtended, string description)
+        internal JposException(int errorCode, int errorCodeExtended, string description)
             : base(description)
         {
             _errorCode = errorCode;
