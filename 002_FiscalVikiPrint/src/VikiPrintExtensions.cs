@@ -164,12 +164,12 @@ namespace Fiscal.VikiPrint
         /// Every nonzero code collapses to one generic category, so callers can tell failures apart
         /// only through the raw code and the description.
         /// </summary>
-        public static ResultCode GetVikiPrintResultCode(int rawResultCore)
+        public static ResultCode GetVikiPrintResultCode(this int rawResultCore)
         {
             if (rawResultCore == 0)
                 return ResultCode.Ok;
 
-            return ResultCode.UnspecifiedPrintErrorOrOutputException;
+            return ResultCode.OtherError;
         }
 
         /// <summary>
@@ -216,19 +216,19 @@ namespace Fiscal.VikiPrint
 			// cannot recover the original TaxNumber.
 			switch (taxNumber)
             {
-				case TaxNumber.TaxNo:
+				case TaxNumber.TaxVatNo:
 					return VikiPrintData.VikiPrintTaxType.TaxNo;
-				case TaxNumber.TaxNo2:
+				case TaxNumber.TaxVatByDepartment:
 					return VikiPrintData.VikiPrintTaxType.TaxNo;
-				case TaxNumber.Tax0:
+				case TaxNumber.TaxVat0:
 					return VikiPrintData.VikiPrintTaxType.Tax0;
-				case TaxNumber.Tax18:
+				case TaxNumber.TaxVat18:
 					return VikiPrintData.VikiPrintTaxType.Tax18;
-				case TaxNumber.Tax18farmacy:
+				case TaxNumber.TaxVat118:
 					return VikiPrintData.VikiPrintTaxType.Tax18;
-				case TaxNumber.Tax10:
+				case TaxNumber.TaxVat10:
 					return VikiPrintData.VikiPrintTaxType.Tax10;
-				case TaxNumber.Tax10farmacy:
+				case TaxNumber.TaxVat110:
 					return VikiPrintData.VikiPrintTaxType.Tax10;
 				// An unlisted rate is printed as not taxed and raises no error.
 				default:
@@ -241,15 +241,15 @@ namespace Fiscal.VikiPrint
 			// The source enum and the printer enum differ in naming: Provision maps to ADVANCE.
 			switch (paymentType)
             {
-				case PaymentType.PaymentTypeCash:
+				case PaymentType.Cash:
 					return VikiPrintData.VikiPrintPaymentType.PAYMENT_TYPE_CASH;
-				case PaymentType.PaymentTypeCredit:
+				case PaymentType.Credit:
 					return VikiPrintData.VikiPrintPaymentType.PAYMENT_TYPE_CREDIT;
-				case PaymentType.PaymentTypeCashless:
+				case PaymentType.PayCard:
 					return VikiPrintData.VikiPrintPaymentType.PAYMENT_TYPE_CASHLESS;
-				case PaymentType.PaymentTypeProvision:
+				case PaymentType.Advance:
 					return VikiPrintData.VikiPrintPaymentType.PAYMENT_TYPE_ADVANCE;
-				case PaymentType.PaymentTypeOther:
+				case PaymentType.Other:
 					return VikiPrintData.VikiPrintPaymentType.PAYMENT_TYPE_OTHER;
 				// An unlisted payment kind is silently treated as cash.
 				default:

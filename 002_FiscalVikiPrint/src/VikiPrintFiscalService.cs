@@ -19,11 +19,11 @@ namespace Fiscal.VikiPrint
         private readonly object _locker = new object();
             
         /// <summary>
-        /// Set by any of the three settings-change events and checked before sale, refund and
-        /// correction documents. It is reset only after StartDevice has been reached in
+        /// Set at start and by any of the three settings-change events, and checked before sale,
+        /// refund and correction documents. It is reset only after StartDevice has been reached in
         /// UpdateConnection.
         /// </summary>
-        private bool _needForceUpdateConnection;
+        private bool _needForceUpdateConnection = true;
 
         private readonly IFiscalSettingsRepository _fiscalSettingsRepository;
 
@@ -235,9 +235,9 @@ namespace Fiscal.VikiPrint
                 lock (_locker)
                 {
                     // A sale is refused with the device's result when the shift query fails,
-                    // before any document is opened.
+                    // before any document is opened, unless the reconnect below is still pending.
                     var shiftOpened = GetShiftOpened().Result;
-                    if (shiftOpened.Code != ResultCode.Ok)
+                    if (shiftOpened.Code != ResultCode.Ok && !_needForceUpdateConnection)
                         return shiftOpened;
                     
                     // Discounts are merged into the positions before anything is sent, so the
@@ -322,7 +322,7 @@ namespace Fiscal.VikiPrint
                 lock (_locker)
                 {
                     var shiftOpened = GetShiftOpened().Result;
-                    if (shiftOpened.Code != ResultCode.Ok)
+                    if (shiftOpened.Code != ResultCode.Ok && !_needForceUpdateConnection)
                         return shiftOpened;
 
                     receipt = receipt.MergeDiscountToPositions();
@@ -513,7 +513,7 @@ namespace Fiscal.VikiPrint
 
         public Task<FiscalResult> TestConnection()
         {
-            return Task.FromResult(FiscalResult.Fail(ResultCode.CanNotConnect, -228, string.Empty, string.Empty));
+            return Task.FromResult(FiscalResult.Fail(ResultCode.NetworkError, -228, string.Empty, string.Empty));
         }
 
         Task<FiscalResult> IFiscalService.CancelCheck()
@@ -625,7 +625,7 @@ namespace Fiscal.VikiPrint
                     if (shiftExpired.Code != ResultCode.Ok)
                         return shiftExpired;
                     if(shiftExpired.Value)
-                        return FiscalResult.Fail(ResultCode.Failed,-3822, FiscalStrings.SessionExpired, null);
+                        return FiscalResult.Fail(ResultCode.OtherError,-3822, FiscalStrings.SessionExpired, null);
 
                     var openCheckResult = OpenCheck(1, "Кассир");
                     if (openCheckResult.Code != ResultCode.Ok)
@@ -672,7 +672,7 @@ namespace Fiscal.VikiPrint
                             CloseCheck();
                             _serviceDocumentOpened = false;
                         }
-                        return FiscalResult.Fail(ResultCode.Failed, -3822, FiscalStrings.SessionExpired, null);
+                        return FiscalResult.Fail(ResultCode.OtherError, -3822, FiscalStrings.SessionExpired, null);
                     }
 
                     // A document is opened only when none is open. The flag is set only after
@@ -730,7 +730,7 @@ namespace Fiscal.VikiPrint
                             CloseCheck();
                             _serviceDocumentOpened = false;
                         }
-                        return FiscalResult.Fail(ResultCode.Failed, -3822, FiscalStrings.SessionExpired, null);
+                        return FiscalResult.Fail(ResultCode.OtherError, -3822, FiscalStrings.SessionExpired, null);
                     }
 
                     if (!_serviceDocumentOpened)

@@ -121,7 +121,7 @@ namespace Fiscal.VikiPrint.Windows
 
         protected override FiscalResult<FfdVersion> GetFfdVersion()
         {
-            return FiscalResult.Ok(FfdVersion.Ffd_1_05);
+            return FiscalResult.Ok(FfdVersion.Ffd1_05);
         }
 
         protected override FiscalResult Correction(ReceiptCorrectionData receiptCorrectionData)
@@ -155,7 +155,7 @@ namespace Fiscal.VikiPrint.Windows
 
         protected override FiscalResult PutClicheToDevice(Data.Cliche cliche)
         {
-            return FiscalResult.Fail(ResultCode.WorkError, -1, "Не поддерживается");
+            return FiscalResult.Fail(ResultCode.OtherError, -1, "Не поддерживается");
         }
 
         protected override FiscalResult SetDateTime(DateTime dateTime)
@@ -184,7 +184,7 @@ namespace Fiscal.VikiPrint.Windows
 
             if (!taskForStatus.IsCompleted || taskForStatus.IsCanceled || taskForStatus.IsFaulted)
             {
-                return FiscalResult.Fail<bool>(ResultCode.WorkError, -228, "Нет связи с ВИКИ", String.Empty);
+                return FiscalResult.Fail<bool>(ResultCode.OtherError, -228, "Нет связи с ВИКИ", String.Empty);
             }
 
             if (taskForStatus.Result == 0)
@@ -206,7 +206,7 @@ namespace Fiscal.VikiPrint.Windows
             }
             else
             {
-                return FiscalResult.Fail<bool>(ResultCode.WorkError, -228, "Нет связи с ВИКИ", String.Empty);
+                return FiscalResult.Fail<bool>(ResultCode.OtherError, -228, "Нет связи с ВИКИ", String.Empty);
             }
         }
         #region Светофор
@@ -249,13 +249,13 @@ namespace Fiscal.VikiPrint.Windows
                 // across a century boundary is placed in the current century.
                 int centuries = (int)(DateTime.Now.Year * 0.01) * 100;
                 // An invalid day or month makes the DateTime constructor throw, and the catch
-                // turns that into a WorkError result.
+                // turns that into an OtherError result.
                 return FiscalResult.Ok(new DateTime(centuries + array[2], array[1], array[0]));
             }
             catch (Exception)
             {
                 // Interpolating an array prints its type name, not its contents.
-                return FiscalResult.Fail<DateTime>(ResultCode.WorkError, -1, $"{data.data}");
+                return FiscalResult.Fail<DateTime>(ResultCode.OtherError, -1, $"{data.data}");
             }
         }
 
@@ -279,7 +279,7 @@ namespace Fiscal.VikiPrint.Windows
             }
             catch (Exception)
             {
-                return FiscalResult.Fail<DateTime>(ResultCode.WorkError, -1, $"{data.data}");
+                return FiscalResult.Fail<DateTime>(ResultCode.OtherError, -1, $"{data.data}");
             }
         }
 
@@ -302,12 +302,12 @@ namespace Fiscal.VikiPrint.Windows
             {
                 // This skips 2 bytes and then reads 4 bytes as a little-endian Int32. If fewer
                 // than 4 bytes remain, for example when dataLength is below 4, BitConverter throws
-                // and the catch reports a WorkError.
+                // and the catch reports an OtherError.
                 return FiscalResult.Ok(BitConverter.ToInt32(data.data.Skip(2).Take(data.dataLength).ToArray(), 0));
             }
             catch (Exception)
             {
-                return FiscalResult.Fail<int>(ResultCode.WorkError, -1, $"{data.data}");
+                return FiscalResult.Fail<int>(ResultCode.OtherError, -1, $"{data.data}");
             }
         }
         #endregion

@@ -1,0 +1,6 @@
+namespace Fiscal.VikiPrint
+{
+    public interface IVikiPrintFiscalService : ILocalFiscalService
+    {
+    }
+}
