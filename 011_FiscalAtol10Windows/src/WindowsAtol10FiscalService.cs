@@ -9,6 +9,7 @@ using Fiscal.Atol10.Data;
 using Newtonsoft.Json.Converters;
 using System.Runtime.InteropServices;
 using System.Linq;
+using CorrectionType = Fiscal.Data.CorrectionType;
 
 namespace Fiscal.Atol10.Windows
 {
@@ -212,7 +213,7 @@ namespace Fiscal.Atol10.Windows
 
             // FFD 1.0 devices skip the operator login. Every later version logs in first with
             // whichever cashier fields are not blank.
-            if (_ffdVersion != FfdVersion.Ffd100)
+            if (_ffdVersion != FfdVersion.Ffd1_00)
             {
                 if (!string.IsNullOrWhiteSpace(cashierName))
                     _fptr.setParam(1021, cashierName);
@@ -234,7 +235,7 @@ namespace Fiscal.Atol10.Windows
                 // receipt.
                 try
                 {
-                    if (_ffdVersion == FfdVersion.Ffd120)
+                    if (_ffdVersion == FfdVersion.Ffd1_2)
                     {
                         _fptr.cancelMarkingCodeValidation();
                         _fptr.clearMarkingCodeValidationResult();
@@ -265,19 +266,19 @@ namespace Fiscal.Atol10.Windows
             }
             _fptr.setParam(65545, (double)title);
 
-            // The flag is set to the opposite of needPrint in AskCustomer mode, so a customer who
-            // asks for a printed receipt gets false. DontPrint sends false and PrintAlways sends
-            // true. Any other mode leaves the flag unset. CloseShift and Correction follow the
+            // The flag is set to the opposite of needPrint in ByRequest mode, so a customer who
+            // asks for a printed receipt gets false. OnlyElectronically sends true and Print sends
+            // false. Any other mode leaves the flag unset. CloseShift and Correction follow the
             // same pattern.
             switch (_fiscalSettingsRepository.PrintReceiptMode)
             {
-                case PrintReceiptMode.DontPrint:
-                    _fptr.setParam(65572, false);
-                    break;
-                case PrintReceiptMode.PrintAlways:
+                case PrintReceiptMode.OnlyElectronically:
                     _fptr.setParam(65572, true);
                     break;
-                case PrintReceiptMode.AskCustomer:
+                case PrintReceiptMode.Print:
+                    _fptr.setParam(65572, false);
+                    break;
+                case PrintReceiptMode.ByRequest:
                     _fptr.setParam(65572, !needPrint);
                     break;
             }
@@ -295,7 +296,7 @@ namespace Fiscal.Atol10.Windows
             uint markCode = 0;
             // Under FFD 1.2 the marking code is validated before the item is registered. The
             // status read at the end of validation is passed to registration further down.
-            if (!string.IsNullOrWhiteSpace(markingCode) && _ffdVersion == FfdVersion.Ffd120)
+            if (!string.IsNullOrWhiteSpace(markingCode) && _ffdVersion == FfdVersion.Ffd1_2)
             {
                 _fptr.setParam(65826, 256u);
                 _fptr.setParam(65760,  markingCode);
@@ -334,16 +335,16 @@ namespace Fiscal.Atol10.Windows
             int atolTaxNumber;
             switch (tax)
             {
-                case TaxNumber.Vat10: atolTaxNumber = 2; break;
-                case TaxNumber.Vat110: atolTaxNumber = 4; break;
-                case TaxNumber.Vat0: atolTaxNumber = 5; break;
-                case TaxNumber.VatWithout: atolTaxNumber = 6; break;
-                case TaxNumber.Vat20: atolTaxNumber = 7; break;
-                case TaxNumber.Vat120: atolTaxNumber = 8; break;
-                case TaxNumber.Vat5: atolTaxNumber = 9; break;
-                case TaxNumber.Vat105: atolTaxNumber = 11; break;
-                case TaxNumber.Vat7: atolTaxNumber = 10; break;
-                case TaxNumber.Vat107: atolTaxNumber = 12; break;
+                case TaxNumber.TaxVat10: atolTaxNumber = 2; break;
+                case TaxNumber.TaxVat110: atolTaxNumber = 4; break;
+                case TaxNumber.TaxVat0: atolTaxNumber = 5; break;
+                case TaxNumber.TaxVatNo: atolTaxNumber = 6; break;
+                case TaxNumber.TaxVat18: atolTaxNumber = 7; break;
+                case TaxNumber.TaxVat118: atolTaxNumber = 8; break;
+                case TaxNumber.TaxVat5: atolTaxNumber = 9; break;
+                case TaxNumber.TaxVat105: atolTaxNumber = 11; break;
+                case TaxNumber.TaxVat7: atolTaxNumber = 10; break;
+                case TaxNumber.TaxVat107: atolTaxNumber = 12; break;
                 default: atolTaxNumber = 0; break;
             }
             _fptr.setParam(65569, atolTaxNumber);
@@ -352,7 +353,7 @@ namespace Fiscal.Atol10.Windows
             // 1.0 a marking code has no effect.
             if (!string.IsNullOrWhiteSpace(markingCode))
             {
-                if (_ffdVersion == FfdVersion.Ffd120)
+                if (_ffdVersion == FfdVersion.Ffd1_2)
                 {
                     if (isExcisable)
                         _fptr.setParam(1212, 31u);
@@ -363,7 +364,7 @@ namespace Fiscal.Atol10.Windows
                     _fptr.setParam(65846, checkType == Atol10CheckType.SellReturn ? 3 : 1);
                     _fptr.setParam(65886, markCode);
                     _fptr.setParam(65852, 0u);
-                }else if (_ffdVersion == FfdVersion.Ffd105 || _ffdVersion == FfdVersion.Ffd110)
+                }else if (_ffdVersion == FfdVersion.Ffd1_05 || _ffdVersion == FfdVersion.Ffd1_1)
                 {
                     _fptr.setParam(65826, 0u);
                     _fptr.setParam(65760, Encoding.ASCII.GetBytes(markingCode));
@@ -403,17 +404,18 @@ namespace Fiscal.Atol10.Windows
 
         protected override FiscalResult AddPaymentToCheck(PaymentType type, double sum)
         {
-            // Prepayment and electronic payment swap driver numbers depending on the FFD version:
-            // FFD 1.0 uses 1 for prepayment and 3 for electronic, and later versions use the
-            // reverse. Unknown payment types are sent as 4, the same value as barter.
+            // Driver numbers depend on the FFD version: FFD 1.0 uses 1 for prepayment, 2 for credit
+            // and 3 for electronic, and later versions use the driver's documented numbers:
+            // electronic 1, prepayment 2, credit 3. Unknown payment types are sent as 4, the same
+            // value as other.
             int atolPaymentType;
             switch (type)
             {
                 case PaymentType.Cash: atolPaymentType = 0; break;
-                case PaymentType.PrePayment: atolPaymentType = _ffdVersion != FfdVersion.Ffd100 ? 3 : 1; break;
-                case PaymentType.Electronically: atolPaymentType = _ffdVersion != FfdVersion.Ffd100 ? 1 : 3; break;
-                case PaymentType.Credit: atolPaymentType = 2; break;
-                case PaymentType.Barter: atolPaymentType = 4; break;
+                case PaymentType.Advance: atolPaymentType = _ffdVersion != FfdVersion.Ffd1_00 ? 2 : 1; break;
+                case PaymentType.PayCard: atolPaymentType = _ffdVersion != FfdVersion.Ffd1_00 ? 1 : 3; break;
+                case PaymentType.Credit: atolPaymentType = _ffdVersion != FfdVersion.Ffd1_00 ? 3 : 2; break;
+                case PaymentType.Other: atolPaymentType = 4; break;
                 default: atolPaymentType = 4; break;
             }
             _fptr.setParam(65564, atolPaymentType);
@@ -483,13 +485,13 @@ namespace Fiscal.Atol10.Windows
             _fptr.setParam(65546, 0u);
             switch (_fiscalSettingsRepository.PrintReceiptMode)
             {
-                case PrintReceiptMode.DontPrint:
-                    _fptr.setParam(65749, false);
-                    break;
-                case PrintReceiptMode.PrintAlways:
+                case PrintReceiptMode.OnlyElectronically:
                     _fptr.setParam(65749, true);
                     break;
-                case PrintReceiptMode.AskCustomer:
+                case PrintReceiptMode.Print:
+                    _fptr.setParam(65749, false);
+                    break;
+                case PrintReceiptMode.ByRequest:
                     _fptr.setParam(65749, !needPrint);
                     break;
             }
@@ -534,12 +536,12 @@ namespace Fiscal.Atol10.Windows
             // is treated as FFD 1.2.
             switch (_fptr.getParamInt(1209))
             {
-                case 100: return FiscalResult.Ok(FfdVersion.Ffd100);
-                case 105: return FiscalResult.Ok(FfdVersion.Ffd105);
-                case 110: return FiscalResult.Ok(FfdVersion.Ffd110);
-                case 120: return FiscalResult.Ok(FfdVersion.Ffd120);
-                case 0: return FiscalResult.Ok(FfdVersion.Ffd105);
-                default: return FiscalResult.Ok(FfdVersion.Ffd120);
+                case 100: return FiscalResult.Ok(FfdVersion.Ffd1_00);
+                case 105: return FiscalResult.Ok(FfdVersion.Ffd1_05);
+                case 110: return FiscalResult.Ok(FfdVersion.Ffd1_1);
+                case 120: return FiscalResult.Ok(FfdVersion.Ffd1_2);
+                case 0: return FiscalResult.Ok(FfdVersion.Ffd1_05);
+                default: return FiscalResult.Ok(FfdVersion.Ffd1_2);
             }
         }
 
@@ -551,7 +553,7 @@ namespace Fiscal.Atol10.Windows
                 throw new ArgumentNullException(nameof(receiptCorrectionData));
             UpdateFfdVersion();
 
-            if (_ffdVersion != FfdVersion.Ffd100)
+            if (_ffdVersion != FfdVersion.Ffd1_00)
             {
                 if (!string.IsNullOrWhiteSpace(receiptCorrectionData.Atol.CashierName))
                     _fptr.setParam(1021, receiptCorrectionData.Atol.CashierName);
@@ -583,10 +585,10 @@ namespace Fiscal.Atol10.Windows
             var tlv = _fptr.getParamByteArray(65624);
             // Picks the receipt type from the correction type, falling back to 7 for any unlisted
             // type. The check type chosen further down must stay matched to this value.
-            var title = receiptCorrectionData.Atol.CorrectionType == CorrectionType.InstructionArbitrary ? 8 :
-            receiptCorrectionData.Atol.CorrectionType == CorrectionType.InstructionConfirmed ? 7 :
-            receiptCorrectionData.Atol.CorrectionType == CorrectionType.ItemizedBuyCorrection ? 9 :
-            receiptCorrectionData.Atol.CorrectionType == CorrectionType.ItemizedBuyReturnCorrection ? 10 : 7;
+            var title = receiptCorrectionData.Atol.CorrectionType == CorrectionType.ChequeSellReturnCorrection ? 8 :
+            receiptCorrectionData.Atol.CorrectionType == CorrectionType.ChequeSellCorrection ? 7 :
+            receiptCorrectionData.Atol.CorrectionType == CorrectionType.ChequeBuyCorrection ? 9 :
+            receiptCorrectionData.Atol.CorrectionType == CorrectionType.ChequeBuyReturnCorrection ? 10 : 7;
 
             _fptr.setParam(65545, title);
             // Any reason type other than the default is sent as 1, and the default is sent as 0.
@@ -594,13 +596,13 @@ namespace Fiscal.Atol10.Windows
             _fptr.setParam(1174, tlv);
             switch (_fiscalSettingsRepository.PrintReceiptMode)
             {
-                case PrintReceiptMode.DontPrint:
-                    _fptr.setParam(65572, false);
-                    break;
-                case PrintReceiptMode.PrintAlways:
+                case PrintReceiptMode.OnlyElectronically:
                     _fptr.setParam(65572, true);
                     break;
-                case PrintReceiptMode.AskCustomer:
+                case PrintReceiptMode.Print:
+                    _fptr.setParam(65572, false);
+                    break;
+                case PrintReceiptMode.ByRequest:
                     _fptr.setParam(65572, !needPrint);
                     break;
             }
@@ -621,24 +623,24 @@ namespace Fiscal.Atol10.Windows
             int atolTaxNumber;
             switch (receiptCorrectionData.Atol.TaxNumber)
             {
-                case TaxNumber.VatWithout: atolTaxNumber = 6; break;
-                case TaxNumber.Vat0: atolTaxNumber = 5; break;
-                case TaxNumber.Vat10: atolTaxNumber = 2; break;
-                case TaxNumber.Vat20: atolTaxNumber = 7; break;
-                case TaxNumber.Vat110: atolTaxNumber = 4; break;
-                case TaxNumber.Vat120: atolTaxNumber = 8; break;
-                case TaxNumber.Vat5: atolTaxNumber = 9; break;
-                case TaxNumber.Vat105: atolTaxNumber = 11; break;
-                case TaxNumber.Vat7: atolTaxNumber = 10; break;
-                case TaxNumber.Vat107: atolTaxNumber = 12; break;
+                case TaxNumber.TaxVatNo: atolTaxNumber = 6; break;
+                case TaxNumber.TaxVat0: atolTaxNumber = 5; break;
+                case TaxNumber.TaxVat10: atolTaxNumber = 2; break;
+                case TaxNumber.TaxVat18: atolTaxNumber = 7; break;
+                case TaxNumber.TaxVat110: atolTaxNumber = 4; break;
+                case TaxNumber.TaxVat118: atolTaxNumber = 8; break;
+                case TaxNumber.TaxVat5: atolTaxNumber = 9; break;
+                case TaxNumber.TaxVat105: atolTaxNumber = 11; break;
+                case TaxNumber.TaxVat7: atolTaxNumber = 10; break;
+                case TaxNumber.TaxVat107: atolTaxNumber = 12; break;
                 default: atolTaxNumber = 0; break;
             }
             _fptr.setParam(65569, atolTaxNumber);
             var atolCheckType =
-                receiptCorrectionData.Atol.CorrectionType == CorrectionType.InstructionArbitrary ? Atol10CheckType.SellReturnCorrection :
-                receiptCorrectionData.Atol.CorrectionType == CorrectionType.InstructionConfirmed ? Atol10CheckType.SellCorrection :
-                receiptCorrectionData.Atol.CorrectionType == CorrectionType.ItemizedBuyCorrection ? Atol10CheckType.BuyCorrection :
-                receiptCorrectionData.Atol.CorrectionType == CorrectionType.ItemizedBuyReturnCorrection ? Atol10CheckType.BuyReturnCorrection : Atol10CheckType.SellCorrection;
+                receiptCorrectionData.Atol.CorrectionType == CorrectionType.ChequeSellReturnCorrection ? Atol10CheckType.SellReturnCorrection :
+                receiptCorrectionData.Atol.CorrectionType == CorrectionType.ChequeSellCorrection ? Atol10CheckType.SellCorrection :
+                receiptCorrectionData.Atol.CorrectionType == CorrectionType.ChequeBuyCorrection ? Atol10CheckType.BuyCorrection :
+                receiptCorrectionData.Atol.CorrectionType == CorrectionType.ChequeBuyReturnCorrection ? Atol10CheckType.BuyReturnCorrection : Atol10CheckType.SellCorrection;
 
             // An empty marking code means this single position of quantity 1 skips marking code
             // handling entirely. The first failure among position, payment and close is returned
@@ -751,9 +753,9 @@ namespace Fiscal.Atol10.Windows
             // Text is printed with wrapping mode 2. Alignment is sent as 0 for left, 1 for center
             // and 2 for right, and any other alignment value prints as left.
             _fptr.setParam(65537, 2u);
-            _fptr.setParam(65538, alignment == CheckElementAlignment.Right
+            _fptr.setParam(65538, alignment == CheckElementAlignment.right
                 ? 2
-                : alignment == CheckElementAlignment.Center
+                : alignment == CheckElementAlignment.center
                     ? 1
                     : 0);
             return _fptr.printText() != FptrConstants.LIBFPTR_OK
@@ -829,7 +831,7 @@ namespace Fiscal.Atol10.Windows
         }
 
         /// <summary>
-        /// Codes 68 and -3822 both mean a receipt is already open. Every other nonzero code is
+        /// Codes 68 and -3822 both mean the shift has expired. Every other nonzero code is
         /// reported as a general device error.
         /// </summary>
         private ResultCode GetResultCode(int rawResultCore)
@@ -838,11 +840,11 @@ namespace Fiscal.Atol10.Windows
             {
                 case 68:
                 case -3822:
-                    return ResultCode.CheckAlreadyOpened;
+                    return ResultCode.OverSessionError;
                 case FptrConstants.LIBFPTR_OK:
                     return ResultCode.Ok;
                 default:
-                    return ResultCode.FiscalDeviceError;
+                    return ResultCode.OtherError;
             }
         }
     }

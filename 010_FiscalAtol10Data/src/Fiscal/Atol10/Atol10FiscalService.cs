@@ -320,7 +320,7 @@ namespace Fiscal.Atol10
                 lock (_locker)
                 {
                     // Placeholder result. Both branches below overwrite it.
-                    var state = FiscalResult.Fail(ResultCode.NotImplemented, 0, string.Empty, string.Empty);
+                    var state = FiscalResult.Fail(ResultCode.OtherError, 0, string.Empty, string.Empty);
 
                     if (!_needForceUpdateConnection)
                     {
@@ -487,8 +487,8 @@ namespace Fiscal.Atol10
         }
 
         /// <summary>
-        /// The print mode is read outside the lock. Paper never prints electronically and
-        /// Electronically always does. Paper-and-electronic follows needPrint. Any other mode
+        /// The print mode is read outside the lock. Print never prints electronically and
+        /// OnlyElectronically always does. ByRequest follows needPrint. Any other mode
         /// leaves OpenShift's default value.
         /// </summary>
         public Task<FiscalResult> OpenSession(string cashier, bool needPrint)
@@ -499,15 +499,15 @@ namespace Fiscal.Atol10
 
                 switch (_fiscalSettingsRepository.PrintReceiptMode)
                 {
-                    case PrintReceiptMode.Paper:
+                    case PrintReceiptMode.Print:
                         openShift.Electronically = false;
                         break;
 
-                    case PrintReceiptMode.Electronically:
+                    case PrintReceiptMode.OnlyElectronically:
                         openShift.Electronically = true;
                         break;
 
-                    case PrintReceiptMode.PaperAndElectronically:
+                    case PrintReceiptMode.ByRequest:
                         openShift.Electronically = !needPrint;
                         break;
                 }
@@ -717,7 +717,7 @@ namespace Fiscal.Atol10
 
                     if (result.Value)
                     {
-                        return FiscalResult.Fail(ResultCode.InternalError, -3822, FiscalStrings.SessionExpired, null);
+                        return FiscalResult.Fail(ResultCode.OverSessionError, -3822, FiscalStrings.SessionExpired, null);
                     }
 
                     return PrintString(check, Atol10.Data.CheckElementAlignment.center);
@@ -822,6 +822,107 @@ namespace Fiscal.Atol10
                     return GetAtolParities();
                 }
             });
+        }
+
+        public Task<FiscalResult> FiscalModeRegister(FiscalRegistrationData fiscalRegistrationData)
+        {
+            return Task.FromResult(FiscalResult.Ok());
+        }
+
+        public Task<FiscalResult> FiscalModeCorrectRegistration(FiscalRegistrationData fiscalRegistrationData)
+        {
+            return Task.FromResult(FiscalResult.Ok());
+        }
+
+        public Task<FiscalResult> FiscalModeCloseArchive()
+        {
+            return Task.Factory.StartNew(() =>
+            {
+                lock (_locker)
+                {
+                    return (FiscalResult)ProcessJson<Fiscal10Result>(new CloseFn());
+                }
+            });
+        }
+
+        public Task<FiscalResult<string[]>> GetWifiModes()
+        {
+            return Task.FromResult(FiscalResult.Ok<string[]>(new string[0]));
+        }
+
+        public Task<FiscalResult<string[]>> GetWifiChannelNumbers()
+        {
+            return Task.FromResult(FiscalResult.Ok<string[]>(new string[0]));
+        }
+
+        public Task<FiscalResult<string[]>> GetWifiCryptTypes()
+        {
+            return Task.FromResult(FiscalResult.Ok<string[]>(new string[0]));
+        }
+
+        public Task<FiscalResult<string[]>> GetOfdChannels()
+        {
+            return Task.FromResult(FiscalResult.Ok<string[]>(new string[0]));
+        }
+
+        public Task<FiscalResult<string>> GetWifiNetworkName()
+        {
+            return Task.FromResult(FiscalResult.Ok<string>(string.Empty));
+        }
+
+        public Task<FiscalResult<string>> GetWifiNetworkPassword()
+        {
+            return Task.FromResult(FiscalResult.Ok<string>(string.Empty));
+        }
+
+        public Task<FiscalResult> SetWifiNetworkName(string name)
+        {
+            return Task.FromResult(FiscalResult.Ok());
+        }
+
+        public Task<FiscalResult> SetWifiNetworkPassword(string password)
+        {
+            return Task.FromResult(FiscalResult.Ok());
+        }
+
+        public Task<FiscalResult<int>> GetWifiMode()
+        {
+            return Task.FromResult(FiscalResult.Ok<int>(0));
+        }
+
+        public Task<FiscalResult> SetWifiMode(int number)
+        {
+            return Task.FromResult(FiscalResult.Ok());
+        }
+
+        public Task<FiscalResult<int>> GetWifiChannelNumber()
+        {
+            return Task.FromResult(FiscalResult.Ok<int>(0));
+        }
+
+        public Task<FiscalResult> SetWifiChannelNumber(int number)
+        {
+            return Task.FromResult(FiscalResult.Ok());
+        }
+
+        public Task<FiscalResult<int>> GetWifiCryptType()
+        {
+            return Task.FromResult(FiscalResult.Ok<int>(0));
+        }
+
+        public Task<FiscalResult> SetWifiCryptType(int number)
+        {
+            return Task.FromResult(FiscalResult.Ok());
+        }
+
+        public Task<FiscalResult<int>> GetOfdChannel()
+        {
+            return Task.FromResult(FiscalResult.Ok<int>(0));
+        }
+
+        public Task<FiscalResult> SetOfdChannel(int number)
+        {
+            return Task.FromResult(FiscalResult.Ok());
         }
 
         #endregion

@@ -1,0 +1,9 @@
+namespace Fiscal.Atol10.Data
+{
+    /// <summary>
+    ///     Тип штрихкода
+    /// </summary>
+    public enum BarcodeType
+    {
+    }
+}

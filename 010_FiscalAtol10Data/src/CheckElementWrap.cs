@@ -1,0 +1,9 @@
+namespace Fiscal.Atol10.Data
+{
+    /// <summary>
+    ///     Режим переноса текста
+    /// </summary>
+    public enum CheckElementWrap
+    {
+    }
+}

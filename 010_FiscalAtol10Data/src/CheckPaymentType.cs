@@ -1,0 +1,9 @@
+namespace Fiscal.Atol10.Data
+{
+    /// <summary>
+    ///     Тип расчета
+    /// </summary>
+    public enum CheckPaymentType
+    {
+    }
+}

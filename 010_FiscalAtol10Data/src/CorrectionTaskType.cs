@@ -1,0 +1,9 @@
+namespace Fiscal.Atol10.Data
+{
+    /// <summary>
+    ///     Тип операции коррекции
+    /// </summary>
+    public enum CorrectionTaskType
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Fiscal.Atol10.Data
+{
+    /// <summary>
+    ///     Тип коррекции
+    /// </summary>
+    public enum CorrectionType
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Fiscal.Atol10.Data
+{
+    /// <summary>
+    ///     Фаза жизни ФН
+    /// </summary>
+    public enum FnLivePhase
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Fiscal.Atol10.Data
+{
+    /// <summary>
+    ///     Параметры ККТ
+    /// </summary>
+    public class KktParams
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Fiscal.Atol10.Data
+{
+    /// <summary>
+    ///     Информация об организации
+    /// </summary>
+    public class OrganizationInfo
+    {
+    }
+}

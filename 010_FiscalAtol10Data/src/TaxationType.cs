@@ -1,0 +1,9 @@
+namespace Fiscal.Atol10.Data
+{
+    /// <summary>
+    ///     Система налогообложения
+    /// </summary>
+    public enum TaxationType
+    {
+    }
+}
