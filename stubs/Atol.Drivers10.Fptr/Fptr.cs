@@ -36,6 +36,7 @@ namespace Atol.Drivers10.Fptr
         private bool _opened;
         private int _errorCode;
         private string _errorDescription = "Ошибок нет";
+        private string _note;
         private TimeSpan _clockOffset;
         private bool _shiftOpened, _archiveClosed;
         private DateTime _shiftExpires;
@@ -48,12 +49,14 @@ namespace Atol.Drivers10.Fptr
         private sealed class Receipt
         {
             public int Type;
+            public bool Electronically;
+            public string Contact;
             public decimal Total;
             public readonly Dictionary<int, decimal> Payments = new Dictionary<int, decimal>();
         }
 
         private DateTime Now => DateTime.Now + _clockOffset;
-        private bool ShiftExpiredNow => _shiftOpened && Now > _shiftExpires;
+        private bool ShiftExpiredNow => _shiftOpened && Now >= _shiftExpires;
 
         public Fptr()
         {
@@ -124,7 +127,8 @@ namespace Atol.Drivers10.Fptr
                 result = Fail(InvalidParam, "Не задан обязательный параметр");
             }
             _input.Clear();
-            Journal(line + (result == FptrConstants.LIBFPTR_OK ? string.Empty : " -> " + _errorCode + " " + _errorDescription));
+            Journal(line + (result == FptrConstants.LIBFPTR_OK ? _note : " -> " + _errorCode + " " + _errorDescription));
+            _note = null;
             return result;
         }
 
@@ -340,7 +344,7 @@ namespace Atol.Drivers10.Fptr
                 case 0:
                     var result = CloseShift();
                     if (result == 0)
-                        Journal("shift " + _shiftNumber + " closed, document " + Document(true));
+                        _note = " -> shift " + _shiftNumber + " closed, document " + Document(true);
                     return result;
                 case 1:
                 case 6: return _receipt != null ? Fail(OpenedReceipt, "Чек открыт - операция невозможна") : 0;
@@ -447,7 +451,7 @@ namespace Atol.Drivers10.Fptr
                 return result;
             if (_receipt != null)
                 return Fail(OpenedReceipt, "Чек открыт - операция невозможна");
-            _receipt = new Receipt { Type = Convert.ToInt32(_input.TryGetValue(65545, out var type) ? type : 1) };
+            _receipt = new Receipt { Type = Convert.ToInt32(_input.TryGetValue(65545, out var type) ? type : 1), Electronically = Flag(65572) };
             return 0;
         });
 
@@ -478,6 +482,8 @@ namespace Atol.Drivers10.Fptr
             {
                 return Fail(InvalidParam, "Не задана сумма оплаты");
             }
+            if (_input.ContainsKey(1008))
+                _receipt.Contact = (string)_input[1008];
             return 0;
         });
 
@@ -499,7 +505,8 @@ namespace Atol.Drivers10.Fptr
                 return Fail(NoCash, "Наличных в кассе недостаточно");
             _cash += incoming ? cash : -cash;
             _receiptsInShift++;
-            Journal("receipt " + Document(true) + " type " + _receipt.Type + " total " + Format(_receipt.Total) + " cash " + Format(cash));
+            _note = " -> document " + Document(true) + " type " + _receipt.Type + " total " + Format(_receipt.Total) + " cash " + Format(cash)
+                + (_receipt.Electronically ? " electronically" : " printed") + (_receipt.Contact != null ? " to " + _receipt.Contact : string.Empty);
             _receipt = null;
             return 0;
         });
