@@ -221,19 +221,21 @@ namespace Tests
         }
 
         [Fact]
-        public async Task ChangedConnectSettingsAreAppliedBeforeTheNextSale()
+        public async Task ReconnectAppliesChangedConnectSettings()
         {
             var service = await Connect();
+            Ok(await service.UpdateScannerConnection());
+            Assert.Single(Lines("setSettings"));
+
             var settings = "{\"Model\":\"67\",\"Port\":2,\"IPAddress\":\"10.0.0.5\",\"OfdChannel\":2}";
             _settings.Atol10ConnectSettings = settings;
-            Ok(await service.PrintSaleReceipt(Sale(0m, null, new Payment(PaymentType.Cash, 300m, 0m)), true, false, true));
-
+            Ok(await service.UpdateScannerConnection());
             var journal = Journal().ToList();
-            var applied = journal.FindIndex(l => l == "setSettings " + settings);
+            var applied = journal.IndexOf("setSettings " + settings);
             Assert.True(applied > 0);
-            Assert.Equal("open", journal.Skip(applied).First(l => l.StartsWith("open")));
-            Assert.Contains("enableOfdChannel", journal.Skip(applied));
-            Assert.True(journal.FindIndex(l => l.StartsWith("openReceipt")) > applied);
+            Assert.Equal(new[] { "open", "enableOfdChannel" }, journal.Skip(applied + 1).Take(2));
+            Ok(await service.PrintSaleReceipt(Sale(0m, null, new Payment(PaymentType.Cash, 300m, 0m)), true, false, true));
+            Assert.Equal(2, Lines("setSettings").Length);
         }
 
         [Fact]

@@ -322,7 +322,7 @@ namespace Fiscal.Atol10
                     // Placeholder result. Both branches below overwrite it.
                     var state = FiscalResult.Fail(ResultCode.OtherError, 0, string.Empty, string.Empty);
 
-                    if (!_needForceUpdateConnection)
+                    if (_needForceUpdateConnection)
                     {
                         state = UpdateConnection();
                     }
