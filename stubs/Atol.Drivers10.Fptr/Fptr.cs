@@ -380,12 +380,12 @@ namespace Atol.Drivers10.Fptr
                 case "openShift":
                     if ((result = OpenShift()) != 0)
                         return result;
-                    answer = FiscalParams(0m);
+                    answer = FiscalParams();
                     break;
                 case "closeShift":
                     if ((result = CloseShift()) != 0)
                         return result;
-                    answer = FiscalParams(0m);
+                    answer = FiscalParams();
                     break;
                 case "reportX":
                     answer = new { };
@@ -415,7 +415,7 @@ namespace Atol.Drivers10.Fptr
                         return Fail(FnInvalidState, "Архив ФН закрыт");
                     _shiftOpened = false;
                     _archiveClosed = true;
-                    answer = FiscalParams(0m);
+                    answer = FiscalParams();
                     break;
                 default:
                     return Fail(NotSupported, "Не поддерживается в данной версии");
@@ -426,11 +426,10 @@ namespace Atol.Drivers10.Fptr
 
         private string ShiftName => !_shiftOpened ? "closed" : ShiftExpiredNow ? "expired" : "opened";
 
-        private object FiscalParams(decimal total) => new
+        private object FiscalParams() => new
         {
             fiscalParams = new
             {
-                total,
                 fiscalDocumentNumber = Document(true),
                 fiscalDocumentDateTime = Now.ToString("s"),
                 shiftNumber = _shiftNumber,
