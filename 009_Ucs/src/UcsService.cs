@@ -6,6 +6,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using Ucs.Windows.Resources;
+using PilotNt;
 using System.Timers;
 using System.Windows.Forms;
 using System.Threading;
@@ -29,9 +30,9 @@ namespace Ucs
             _timer = new System.Timers.Timer(1000);
 
             _timer.Elapsed += TimerOnElapsed;
-            // The library calls change the process working directory, so the entry assembly's
-            // folder is kept here to restore it after each session.
-            _appWorkingDir = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
+            // The library calls change the process working directory, so the directory the
+            // service starts in is kept here to restore it after each session.
+            _appWorkingDir = Directory.GetCurrentDirectory();
         }
 
         private void ApplyCulture()

@@ -1,0 +1,8 @@
+namespace Ucs
+{
+    public enum UcsError
+    {
+        UnknownError,
+        Timeout
+    }
+}

@@ -1,0 +1,7 @@
+namespace Ucs
+{
+    public class UcsResult<T> : UcsResult
+    {
+        public T Result { get; set; }
+    }
+}
