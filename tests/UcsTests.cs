@@ -65,7 +65,7 @@ namespace Tests
         {
             var result = await new UcsService().Payment(1550, Printer(false, true));
 
-            Assert.True(result.Success, Journal + "|" + result.Data);
+            Assert.True(result.Success);
             Assert.Matches("^[0-9]{12}$", result.Result.Rrn);
             Assert.False(result.Result.PrintCheckResult.CheckPrintingSuccess);
             Assert.Contains("SALE 15.50 RUB", _slips.Single());
@@ -81,6 +81,91 @@ namespace Tests
             Wait(() => !Application.OpenForms.OfType<UcsForm>().Any());
             Assert.Equal(2, _slips.Count);
             Assert.Equal(_slips[0], _slips[1]);
+        }
+
+        [Fact]
+        public async Task DeclinedPaymentPrintsItsSlipAndFails()
+        {
+            var result = await new UcsService().Payment(6660, Printer(true));
+
+            Assert.False(result.Success);
+            Assert.Contains("DECLINED 05", _slips.Single());
+            Assert.True(result.Result.PrintCheckResult.CheckPrintingSuccess);
+        }
+
+        [Fact]
+        public async Task RefundReversesASaleAndFallsBackToCreditForAnUnknownOne()
+        {
+            var sale = await new UcsService().Payment(2000, Printer(true));
+            var rrn = sale.Result.Rrn;
+
+            var reversal = await new UcsService().Refund(2000, Printer(true), rrn, 2000);
+            Assert.True(reversal.Success);
+            Assert.Contains("REVERSAL 20.00 RUB", _slips[1]);
+            Assert.Contains("\"1A100000000118" + rrn + "000000002000\" -> 0 \"50", Journal);
+
+            // The sale is reversed now: the terminal answers 54 and the refund goes as a credit.
+            var credit = await new UcsService().Refund(2000, Printer(true), rrn, 2000);
+            Assert.True(credit.Success);
+            Assert.Contains("REFUND 20.00 RUB", _slips[2]);
+            Assert.NotEqual(rrn, credit.Result.Rrn);
+            Assert.Matches("-> 0 \"54[^\\n]*\\n(.*\\n)*.*\"1410000000010C000000002000\" -> 0 \"50", Journal);
+        }
+
+        [Fact]
+        public async Task CheckCopyPrintsAPartialRefundAgain()
+        {
+            var refund = await new UcsService().Refund(5000, Printer(true), "", 1200);
+            Assert.True(refund.Success);
+            Assert.Contains("\"1410000000010C000000001200\"", Journal);
+            var number = Regex.Match(_slips.Single(), "CHECK ([0-9]{4})").Groups[1].Value;
+
+            var copy = await new UcsService().CheckCopy(number);
+
+            Assert.True(copy.Success);
+            Assert.Contains("COPY\nREFUND 12.00 RUB\nCHECK " + number, copy.Result);
+        }
+
+        [Fact]
+        public async Task CloseDayReturnsTheTotals()
+        {
+            var result = await new UcsService().CloseDay();
+
+            Assert.True(result.Success);
+            Assert.StartsWith("\nDAY CLOSED\nSALE ", result.Result);
+            Assert.Contains("\"21100000000100\" -> 0", Journal);
+        }
+
+        [Fact]
+        public async Task ShortReportReturnsTheTotals()
+        {
+            var result = await new UcsService().ShortReport();
+
+            Assert.True(result.Success);
+            Assert.StartsWith("\nSHORT REPORT\nSALE ", result.Result);
+            Assert.Contains("\"251000000001012\" -> 0", Journal);
+        }
+
+        [Fact]
+        public async Task FullReportListsTheTransactions()
+        {
+            var result = await new UcsService().FullReport();
+
+            Assert.True(result.Success);
+            Assert.StartsWith("\nFULL REPORT\n", result.Result);
+            Assert.Contains("\"251000000001013\" -> 0", Journal);
+        }
+
+        [Fact]
+        public async Task SetConfigurationRewritesTheComPort()
+        {
+            var service = new UcsService();
+
+            Assert.True((await service.SetConfiguration(5)).Success);
+            Assert.Equal("PORT=COM5:9600\n", File.ReadAllText(@"C:\UCS\micromgl.cfg"));
+
+            File.WriteAllText(@"C:\UCS\micromgl.cfg", "PORT=USB\n");
+            Assert.False((await service.SetConfiguration(5)).Success);
         }
     }
 }

@@ -23,8 +23,8 @@
 #define TERMINAL_ID "1000000001"
 #define DECLINED_AMOUNT 6660L
 #define FRAME_SIZE 300
-#define MAX_ANSWERS 24
 #define MAX_TRANSACTIONS 64
+#define MAX_ANSWERS (MAX_TRANSACTIONS + 8)
 
 struct transaction {
     int number;
