@@ -32,6 +32,9 @@ namespace Tests
 
         public void Dispose()
         {
+            // A dialog left open (a failed step) would keep its thread and the test run alive.
+            foreach (var form in Application.OpenForms.OfType<UcsForm>().ToList())
+                form.Invoke(new Action(form.Close));
             Directory.SetCurrentDirectory(_previousDir);
             Environment.SetEnvironmentVariable("STUB_JOURNAL", null);
             Directory.Delete(_dir, true);
