@@ -4,7 +4,7 @@
 set -e -o pipefail
 cd "$(dirname "$0")"
 dotnet build Enterprise.slnx -nologo -v q
-for out in tests/bin/Debug/net48 example/bin/Debug/net48; do
+for out in tests/bin/Debug/net48; do
     [ -d "$out" ] || continue
     for stub in stubs/*/; do
         ls "$stub"*.c > /dev/null 2>&1 || continue
