@@ -66,6 +66,7 @@ namespace Fiscal.Atol10
         private bool _needForceUpdateConnection;
         private readonly IFiscalSettingsRepository _fiscalSettingsRepository;
         private readonly IComPortsService _comPortsService;
+        private readonly NullFiscalService _nullFiscalService = new NullFiscalService();
         protected FfdVersion _ffdVersion;
 
         #region C_tors
@@ -826,12 +827,12 @@ namespace Fiscal.Atol10
 
         public Task<FiscalResult> FiscalModeRegister(FiscalRegistrationData fiscalRegistrationData)
         {
-            return Task.FromResult(FiscalResult.Ok());
+            return _nullFiscalService.FiscalModeRegister(fiscalRegistrationData);
         }
 
         public Task<FiscalResult> FiscalModeCorrectRegistration(FiscalRegistrationData fiscalRegistrationData)
         {
-            return Task.FromResult(FiscalResult.Ok());
+            return _nullFiscalService.FiscalModeCorrectRegistration(fiscalRegistrationData);
         }
 
         public Task<FiscalResult> FiscalModeCloseArchive()
@@ -847,82 +848,82 @@ namespace Fiscal.Atol10
 
         public Task<FiscalResult<string[]>> GetWifiModes()
         {
-            return Task.FromResult(FiscalResult.Ok<string[]>(new string[0]));
+            return _nullFiscalService.GetWifiModes();
         }
 
         public Task<FiscalResult<string[]>> GetWifiChannelNumbers()
         {
-            return Task.FromResult(FiscalResult.Ok<string[]>(new string[0]));
+            return _nullFiscalService.GetWifiChannelNumbers();
         }
 
         public Task<FiscalResult<string[]>> GetWifiCryptTypes()
         {
-            return Task.FromResult(FiscalResult.Ok<string[]>(new string[0]));
+            return _nullFiscalService.GetWifiCryptTypes();
         }
 
         public Task<FiscalResult<string[]>> GetOfdChannels()
         {
-            return Task.FromResult(FiscalResult.Ok<string[]>(new string[0]));
+            return _nullFiscalService.GetOfdChannels();
         }
 
         public Task<FiscalResult<string>> GetWifiNetworkName()
         {
-            return Task.FromResult(FiscalResult.Ok<string>(string.Empty));
+            return _nullFiscalService.GetWifiNetworkName();
         }
 
         public Task<FiscalResult<string>> GetWifiNetworkPassword()
         {
-            return Task.FromResult(FiscalResult.Ok<string>(string.Empty));
+            return _nullFiscalService.GetWifiNetworkPassword();
         }
 
         public Task<FiscalResult> SetWifiNetworkName(string name)
         {
-            return Task.FromResult(FiscalResult.Ok());
+            return _nullFiscalService.SetWifiNetworkName(name);
         }
 
         public Task<FiscalResult> SetWifiNetworkPassword(string password)
         {
-            return Task.FromResult(FiscalResult.Ok());
+            return _nullFiscalService.SetWifiNetworkPassword(password);
         }
 
         public Task<FiscalResult<int>> GetWifiMode()
         {
-            return Task.FromResult(FiscalResult.Ok<int>(0));
+            return _nullFiscalService.GetWifiMode();
         }
 
         public Task<FiscalResult> SetWifiMode(int number)
         {
-            return Task.FromResult(FiscalResult.Ok());
+            return _nullFiscalService.SetWifiMode(number);
         }
 
         public Task<FiscalResult<int>> GetWifiChannelNumber()
         {
-            return Task.FromResult(FiscalResult.Ok<int>(0));
+            return _nullFiscalService.GetWifiChannelNumber();
         }
 
         public Task<FiscalResult> SetWifiChannelNumber(int number)
         {
-            return Task.FromResult(FiscalResult.Ok());
+            return _nullFiscalService.SetWifiChannelNumber(number);
         }
 
         public Task<FiscalResult<int>> GetWifiCryptType()
         {
-            return Task.FromResult(FiscalResult.Ok<int>(0));
+            return _nullFiscalService.GetWifiCryptType();
         }
 
         public Task<FiscalResult> SetWifiCryptType(int number)
         {
-            return Task.FromResult(FiscalResult.Ok());
+            return _nullFiscalService.SetWifiCryptType(number);
         }
 
         public Task<FiscalResult<int>> GetOfdChannel()
         {
-            return Task.FromResult(FiscalResult.Ok<int>(0));
+            return _nullFiscalService.GetOfdChannel();
         }
 
         public Task<FiscalResult> SetOfdChannel(int number)
         {
-            return Task.FromResult(FiscalResult.Ok());
+            return _nullFiscalService.SetOfdChannel(number);
         }
 
         #endregion
