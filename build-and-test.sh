@@ -4,13 +4,7 @@
 set -e -o pipefail
 cd "$(dirname "$0")"
 dotnet build Enterprise.slnx -nologo -v q
-for out in tests/bin/Debug/net48; do
-    [ -d "$out" ] || continue
-    for stub in stubs/*/; do
-        ls "$stub"*.c > /dev/null 2>&1 || continue
-        gcc -shared -fPIC -o "$out/lib$(basename "$stub").so" "$stub"*.c
-    done
-done
+stubs/build-native.sh tests/bin/Debug/net48
 runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 log=$(mktemp)
 # User settings written by the tests stay in a throw-away home.

@@ -7,10 +7,7 @@ set -e
 cd "$(dirname "$0")"
 dotnet build Example.csproj -nologo -v q > /dev/null
 out=bin/Debug/net48
-for stub in ../stubs/*/; do
-    ls "$stub"*.c > /dev/null 2>&1 || continue
-    gcc -shared -fPIC -o "$out/lib$(basename "$stub").so" "$stub"*.c
-done
+../stubs/build-native.sh "$out"
 mkdir -p run/Atol10DriverLibs 'run/C:\UCS\BIN'
 cp "$out/libkernel32.so" run/Atol10DriverLibs/fptr10.dll
 cd run
