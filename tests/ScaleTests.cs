@@ -45,7 +45,7 @@ namespace Tests
         }
 
         [Fact]
-        public void WeightFallsBackToTheDriverCodeWhenThereIsNoWeight()
+        public void WeightIsZeroWhenTheDriverHasNoWeight()
         {
             Environment.SetEnvironmentVariable("SCALE1C_WEIGHT", null);
             var scale = new Scale1CService();
@@ -54,7 +54,7 @@ namespace Tests
 
             Assert.False(result.Success);
             Assert.Equal(112, result.Result);
-            Assert.Equal(112, scale.Weight);
+            Assert.Equal(0, scale.Weight);
         }
 
         [Fact]

@@ -9,15 +9,15 @@ namespace Scale1CConnector
     public interface IScale1CC
     {
         /// <summary>
-        /// Driver methods return integer result codes, marshalled as native-sized ints.
+        /// Driver methods return integer result codes, marshalled as 32-bit ints.
         /// </summary>
-        [return: MarshalAs(UnmanagedType.SysInt)]
+        [return: MarshalAs(UnmanagedType.I4)]
         int LoadDevicesSettings();
 
-        [return: MarshalAs(UnmanagedType.SysInt)]
+        [return: MarshalAs(UnmanagedType.I4)]
         int ShowProperties();
 
-        [return: MarshalAs(UnmanagedType.SysInt)]
+        [return: MarshalAs(UnmanagedType.I4)]
         int ReadWeight();
 
         double Weight { get; set; }
@@ -99,9 +99,8 @@ namespace Scale1CConnector
         }
 
         /// <summary>
-        /// Falls back to the driver's nonzero ReadWeight code as the weight itself, and to 0 on any
-        /// exception, so a caller cannot tell an error code or a failure from a real reading by the
-        /// value alone.
+        /// Gives 0 when the driver answers ReadWeight with a nonzero code or throws; ReadWeight's
+        /// result tells the caller why there is no reading.
         /// </summary>
         public double Weight
         {
@@ -131,7 +130,7 @@ namespace Scale1CConnector
                     {
                         return _scaleInterface.Weight;
                     }
-                    return result;
+                    return 0;
                 }
                 catch
                 {
@@ -178,27 +177,26 @@ namespace Scale1CConnector
 
         public Task<ScaleResult> ShowPropertiesAsync()
         {
-            // Runs on a thread-pool thread. Both async methods share one unsynchronised
-            // Scale1CApi, so overlapping calls can reach the lazy setup or the driver at the same
-            // time.
-            return Task.Factory.StartNew(() => _scaleApi.ShowProperties());
+            // Runs on a thread-pool thread. Every call takes the lock on the one shared Scale1CApi,
+            // so overlapping calls never reach the lazy setup or the driver at the same time.
+            return Task.Factory.StartNew(() => { lock (_scaleApi) return _scaleApi.ShowProperties(); });
         }
 
         public Task<ScaleResult> ReadWeightAsync()
         {
-            return Task.Factory.StartNew(() => _scaleApi.ReadWeight());
+            return Task.Factory.StartNew(() => { lock (_scaleApi) return _scaleApi.ReadWeight(); });
         }
 
         public ScaleResult ShowProperties()
         {
-            return _scaleApi.ShowProperties();
+            lock (_scaleApi) return _scaleApi.ShowProperties();
         }
 
         public ScaleResult ReadWeight()
         {
-            return _scaleApi.ReadWeight();
+            lock (_scaleApi) return _scaleApi.ReadWeight();
         }
 
-        public double Weight => _scaleApi.Weight;
+        public double Weight { get { lock (_scaleApi) return _scaleApi.Weight; } }
     }
 }
