@@ -258,6 +258,10 @@ namespace Tests
                 db.ConvertTableEntity<Goods, Item>(goods => new Item { Id = goods.Id * 10, Name = goods.Name.ToUpper() });
                 Assert.False(db.IsTableExists<Goods>());
                 Assert.Equal(new[] { "10 TEA", "20 MILK" }, db.Table<Item>().ToList().Select(i => i.Id + " " + i.Name));
+
+                // A converter that throws, with no transaction around it, leaves the old rows.
+                Assert.Throws<FormatException>(() => db.ConvertTableEntity<Item, Goods>(item => throw new FormatException(item.Name)));
+                Assert.Equal(new[] { "10 TEA", "20 MILK" }, db.Table<Item>().ToList().Select(i => i.Id + " " + i.Name));
             }
 
             var converted = SQLiteConnectionExtensions.ConvertEntity<Item, Goods>(

@@ -22,9 +22,9 @@ namespace Database.Mobile.Sqlite
                 throw new ArgumentNullException(nameof(@this));
             }
 
-            // The old rows are read into a list before the drop, but the conversion is lazy and
-            // runs during the insert, after the old table is gone.
-            var newEntities = @this.Table<TOldEntity>().ToList().Select(oldEntity => convertEntityToNew(oldEntity));
+            // The old rows are read and converted into a list before the drop, so a converter that
+            // throws leaves the old table as it was.
+            var newEntities = @this.Table<TOldEntity>().ToList().Select(oldEntity => convertEntityToNew(oldEntity)).ToList();
             // Dropping and recreating means the new table follows the new entity's mapping; any
             // column the converter does not fill is lost.
             @this.DropTable<TOldEntity>();

@@ -53,42 +53,51 @@ namespace Database.Mobile
             ConnectToDatabaseResult<TDatabaseConnection> connectToDatabaseResult = _databaseConnector.ConnentToDatabase(_databasePath);
             TDatabaseConnection databaseConnection = connectToDatabaseResult.DatabaseConnection;
 
-            // Configure runs before any version read or schema step so those steps see the
-            // configured connection.
-            OnConfigure(databaseConnection);
-
-            switch (connectToDatabaseResult.FileOpenningType)
+            try
             {
-                case DatabaseFileOpenningType.JustOpened:
-                {
-                    int version = GetDatabaseVersion(databaseConnection);
+                // Configure runs before any version read or schema step so those steps see the
+                // configured connection.
+                OnConfigure(databaseConnection);
 
-                    // An equal version runs neither upgrade nor downgrade; for example stored 3
-                    // with app version 5 calls OnUpgrade(3, 5).
-                    if (version < _databaseVersion)
-                    {
-                        OnUpgrade(databaseConnection, version, _databaseVersion);
-                    }
-                    else if (version > _databaseVersion)
-                    {
-                        OnDowngrade(databaseConnection, version, _databaseVersion);
-                    }
-                }
-                break;
-                case DatabaseFileOpenningType.CreatedAndOpened:
+                switch (connectToDatabaseResult.FileOpenningType)
                 {
-                    // A new file gets OnCreate only, with no version check.
-                    OnCreate(databaseConnection);
+                    case DatabaseFileOpenningType.JustOpened:
+                    {
+                        int version = GetDatabaseVersion(databaseConnection);
+
+                        // An equal version runs neither upgrade nor downgrade; for example stored 3
+                        // with app version 5 calls OnUpgrade(3, 5).
+                        if (version < _databaseVersion)
+                        {
+                            OnUpgrade(databaseConnection, version, _databaseVersion);
+                        }
+                        else if (version > _databaseVersion)
+                        {
+                            OnDowngrade(databaseConnection, version, _databaseVersion);
+                        }
+                    }
+                    break;
+                    case DatabaseFileOpenningType.CreatedAndOpened:
+                    {
+                        // A new file gets OnCreate only, with no version check.
+                        OnCreate(databaseConnection);
+                    }
+                    break;
+                    default:
+                    {
+                        throw new ArgumentOutOfRangeException("DatabaseFileOpenningType");
+                    }
                 }
-                break;
-                default:
-                {
-                    throw new ArgumentOutOfRangeException("DatabaseFileOpenningType");
-                }
+
+                // OnOpen runs last, after the schema matches the app version.
+                OnOpen(databaseConnection);
             }
-
-            // OnOpen runs last, after the schema matches the app version.
-            OnOpen(databaseConnection);
+            catch
+            {
+                // A failed setup step, such as a refused downgrade, closes the file it opened.
+                databaseConnection.Dispose();
+                throw;
+            }
 
             return databaseConnection;
         }
