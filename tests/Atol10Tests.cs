@@ -81,8 +81,8 @@ namespace Tests
             Assert.Single(Lines("payment", "65564=1", "65565=100"));
             Assert.Single(Lines("payment", "65564=2", "65565=40"));
             Assert.Single(Lines("payment", "65564=3", "65565=30"));
-            Assert.NotEmpty(Lines("payment", "1008=buyer@example.com"));
-            Assert.Single(Lines("closeReceipt", "total", "270", "cash", "100", "printed", "buyer@example.com"));
+            Assert.Empty(Lines("payment", "1008=buyer@example.com"));
+            Assert.Single(Lines("closeReceipt", "1008=buyer@example.com", "total", "270", "cash", "100", "printed", "buyer@example.com"));
             Assert.Equal(100m, (await service.GetMoneyBoxSumm()).Value);
 
             _settings.PrintReceiptMode = PrintReceiptMode.OnlyElectronically;

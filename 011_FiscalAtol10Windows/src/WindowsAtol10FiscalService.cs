@@ -428,11 +428,9 @@ namespace Fiscal.Atol10.Windows
 
         protected override FiscalResult AddCustomerEmailOrPhone(string clientData)
         {
+            // The contact (tag 1008) goes with the driver's next call, which opens or closes the receipt.
             _fptr.setParam(1008, clientData);
-            var fpResult = _fptr.payment();
-            return fpResult != FptrConstants.LIBFPTR_OK
-                ? FiscalResult.Fail(GetResultCode(_fptr.errorCode()), _fptr.errorCode(), _fptr.errorDescription())
-                : FiscalResult.Ok(fpResult);
+            return FiscalResult.Ok();
         }
 
         protected override FiscalResult CloseCheck()

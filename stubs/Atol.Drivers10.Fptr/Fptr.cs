@@ -450,7 +450,8 @@ namespace Atol.Drivers10.Fptr
                 return result;
             if (_receipt != null)
                 return Fail(OpenedReceipt, "Чек открыт - операция невозможна");
-            _receipt = new Receipt { Type = Convert.ToInt32(_input.TryGetValue(65545, out var type) ? type : 1), Electronically = Flag(65572) };
+            _receipt = new Receipt { Type = Convert.ToInt32(_input.TryGetValue(65545, out var type) ? type : 1), Electronically = Flag(65572),
+                Contact = _input.TryGetValue(1008, out var contact) ? (string)contact : null };
             return 0;
         });
 
@@ -465,29 +466,22 @@ namespace Atol.Drivers10.Fptr
         });
 
         /// <summary>
-        /// Takes a payment of the given type and sum, and the buyer's contact (tag 1008) when it
-        /// comes with the call.
+        /// Takes a payment of the given type and sum.
         /// </summary>
         public int payment() => Call("payment", true, () =>
         {
             if (_receipt == null)
                 return Fail(ClosedReceipt, "Чек закрыт - операция невозможна");
-            if (_input.ContainsKey(65565))
-            {
-                var type = Convert.ToInt32(_input.TryGetValue(65564, out var t) ? t : 0);
-                _receipt.Payments[type] = (_receipt.Payments.TryGetValue(type, out var paid) ? paid : 0m) + Number(65565);
-            }
-            else if (!_input.ContainsKey(1008))
-            {
+            if (!_input.ContainsKey(65565))
                 return Fail(InvalidParam, "Не задана сумма оплаты");
-            }
-            if (_input.ContainsKey(1008))
-                _receipt.Contact = (string)_input[1008];
+            var type = Convert.ToInt32(_input.TryGetValue(65564, out var t) ? t : 0);
+            _receipt.Payments[type] = (_receipt.Payments.TryGetValue(type, out var paid) ? paid : 0m) + Number(65565);
             return 0;
         });
 
         /// <summary>
-        /// Closes a fully paid receipt. Cash beyond the other payments, less the change, moves the
+        /// Closes a fully paid receipt, with the buyer's contact (tag 1008) when it comes with the
+        /// call, as openReceipt takes it too. Cash beyond the other payments, less the change, moves the
         /// drawer: in for sale (1), sale correction (7) and buy return correction (10), out for the
         /// rest.
         /// </summary>
@@ -502,6 +496,8 @@ namespace Atol.Drivers10.Fptr
             var incoming = _receipt.Type == 1 || _receipt.Type == 7 || _receipt.Type == 10;
             if (!incoming && cash > _cash)
                 return Fail(NoCash, "Наличных в кассе недостаточно");
+            if (_input.TryGetValue(1008, out var contact))
+                _receipt.Contact = (string)contact;
             _cash += incoming ? cash : -cash;
             _receiptsInShift++;
             _note = " -> document " + Document(true) + " type " + _receipt.Type + " total " + Format(_receipt.Total) + " cash " + Format(cash)

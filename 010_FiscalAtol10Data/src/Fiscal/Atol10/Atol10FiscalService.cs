@@ -47,7 +47,7 @@ namespace Fiscal.Atol10
             [75] = "АТОЛ 60Ф",
             [69] = "АТОЛ 77Ф",
             [72] = "АТОЛ 90Ф",
-            [81] = "АТОЛ 91Ф",
+            [82] = "АТОЛ 91Ф",
             [84] = "АТОЛ 92Ф",
             [86] = "АТОЛ Sigma 10 (АТОЛ 150Ф)",
             [76] = "Казначей ФА",
@@ -931,11 +931,14 @@ namespace Fiscal.Atol10
         #region IDisposable
 
         /// <summary>
-        /// Only disables the device. Event subscriptions on the settings repository stay attached.
+        /// Disables the device and detaches from the settings repository's events.
         /// </summary>
         public void Dispose()
         {
             EnableDevice(false);
+            _fiscalSettingsRepository.Atol10ConnectSettingsChanged -= FiscalSettingsRepositoryOnAtolConnectSettingsChanged;
+            _fiscalSettingsRepository.PrintDocumentOnOpenSessionChanged -= FiscalSettingsRepositoryOnPrintDocumentOnOpenSessionChanged;
+            _fiscalSettingsRepository.ClicheChanged -= FiscalSettingsRepositoryOnClicheChanged;
         }
 
         #endregion
