@@ -211,6 +211,16 @@ namespace Tests
         }
 
         [Fact]
+        public async Task ASlipThePrinterRefusesIsClosedSoTheNextSlipPrints()
+        {
+            var printer = await Printer(shiftOpen: true);
+
+            // A line wider than the paper's 72 characters is refused with 03h.
+            Assert.Equal(3, (await printer.PrintPaymentSlip("CARD\n" + new string('-', 80))).RawCode);
+            Assert.Equal(ResultCode.Ok, (await printer.PrintPaymentSlip("SLIP")).Code);
+        }
+
+        [Fact]
         public async Task SlipAndLinesAreRefusedInAShiftOver24Hours()
         {
             var printer = await Printer(shiftOpen: true);

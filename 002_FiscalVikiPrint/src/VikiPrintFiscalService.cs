@@ -634,7 +634,10 @@ namespace Fiscal.VikiPrint
                     var printResult = PrintString(check);
 
                     if (printResult.Code != ResultCode.Ok)
+                    {
+                        CloseCheck();
                         return printResult;
+                    }
 
                     return CloseCheck();
                 }

@@ -12,8 +12,9 @@
  * of positions and payments, the cash in the drawer, the document number and the count of
  * documents not yet sent to the OFD. It refuses with the codes of VikiPrintExtensions' table:
  * 1007 without an open port, 01h a call out of turn (a second document, a sale while the shift
- * is closed, a sale not paid in full), 03h a wrong argument, 0Ah a fiscal document in a shift
- * over 24 hours, 0Eh a cash out of more than the drawer holds. 0 is success everywhere.
+ * is closed, a sale not paid in full), 03h a wrong argument (also a printed line over the 72
+ * characters of the paper), 0Ah a fiscal document in a shift over 24 hours, 0Eh a cash out of
+ * more than the drawer holds. 0 is success everywhere.
  * Every call is appended as one line, with its arguments and answer, to the file named by
  * STUB_JOURNAL.
  */
@@ -92,6 +93,18 @@ static int in_receipt(void)
     if (!port_open)
         return ERR_NO_PORT;
     return doc_type == DOC_SALE || doc_type == DOC_RETURN ? 0 : ERR_STATE;
+}
+
+/* Whether a line of the text is wider than the paper's 72 characters (counted as UTF-8 characters). */
+static int too_wide(const char *s)
+{
+    int n = 0;
+    for (; s != NULL && *s != '\0'; s++)
+        if (*s == '\n')
+            n = 0;
+        else if ((*s & 0xC0) != 0x80 && ++n > 72)
+            return 1;
+    return 0;
 }
 
 static int idle(void)
@@ -337,7 +350,7 @@ EXPORT int libCutDocument(void)
 
 EXPORT int libPrintString(const char *textStr, const char *attribute)
 {
-    int rc = !port_open ? ERR_NO_PORT : doc_type == 0 ? ERR_STATE : 0;
+    int rc = !port_open ? ERR_NO_PORT : doc_type == 0 ? ERR_STATE : too_wide(textStr) ? ERR_ARGUMENT : 0;
     journal("libPrintString(\"%s\", %s) = %d", text(textStr), attribute ? attribute : "(null)", rc);
     return rc;
 }
