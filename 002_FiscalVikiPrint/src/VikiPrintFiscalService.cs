@@ -159,7 +159,7 @@ namespace Fiscal.VikiPrint
                 // lock is held until the query finishes.
                 var shiftOpened = GetShiftOpened();
                 if (shiftOpened.Result.Code != ResultCode.Ok)
-                    return setResult;
+                    return shiftOpened.Result;
                 setResult = StartDevice();
                 // The flag is cleared only when this point is reached. Every early return above
                 // leaves it set, so the next document tries the update again.
@@ -194,11 +194,13 @@ namespace Fiscal.VikiPrint
         }
 
         /// <summary>
-        /// Closing the port is the only cleanup. The event subscriptions made in the constructor
-        /// are not removed.
+        /// Closes the port and removes the event subscriptions made in the constructor.
         /// </summary>
         public void Dispose()
         {
+            _fiscalSettingsRepository.VikiPrintConnectSettingsChanged -= FiscalSettingsRepositoryOnVikiPrintConnectSettingsChanged;
+            _fiscalSettingsRepository.PrintDocumentOnOpenSessionChanged -= FiscalSettingsRepositoryOnPrintDocumentOnOpenSessionChanged;
+            _fiscalSettingsRepository.ClicheChanged -= FiscalSettingsRepositoryOnClicheChanged;
             ClosePort();
         }
 

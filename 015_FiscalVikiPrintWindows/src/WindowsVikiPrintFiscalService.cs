@@ -48,8 +48,7 @@ namespace Fiscal.VikiPrint.Windows
         }
 
         /// <summary>
-        /// Text sent to the device goes through ConvertTo866 first. nameDiscount in
-        /// AddDiscountToCheck is passed without that conversion.
+        /// Text sent to the device goes through ConvertTo866 first.
         /// </summary>
         protected override FiscalResult OpenCheck(byte type, string nameCashier) => PiritLibDriver.libOpenDocument(type, _numDepart, ConvertTo866(nameCashier), _docNumber).VikiPrintResult().ToFiscalResult();
 
@@ -59,15 +58,15 @@ namespace Fiscal.VikiPrint.Windows
         protected override FiscalResult AddPositionToCheck(string name, string barcode, double quantity, double price, byte taxNumber, int numPos) => PiritLibDriver.libAddPosition(ConvertTo866(name), ConvertTo866(barcode),
                 quantity, price, taxNumber, numPos, _numDepart, 0, "", 0.0).VikiPrintResult().ToFiscalResult();
 
-        protected override FiscalResult AddDiscountToCheck(byte type, string nameDiscount, int sum) => PiritLibDriver.libAddDiscount(type, nameDiscount, sum).VikiPrintResult().ToFiscalResult();
+        protected override FiscalResult AddDiscountToCheck(byte type, string nameDiscount, int sum) => PiritLibDriver.libAddDiscount(type, ConvertTo866(nameDiscount), sum).VikiPrintResult().ToFiscalResult();
 
         protected override FiscalResult PrintBarcode(string barcode) => PiritLibDriver.libPrintBarCode(2, 6, 40, 9, barcode).VikiPrintResult().ToFiscalResult();
 
         protected override FiscalResult AddPaymentToCheck(byte type, long sum) => PiritLibDriver.libAddPayment(type, sum, ConvertTo866("Внесено")).VikiPrintResult().ToFiscalResult();
 
         /// <summary>
-        /// CashIn and CashOut make the identical call with the same sign of sum, so the direction
-        /// is not expressed by anything in these two methods.
+        /// CashIn and CashOut make the identical call with the same positive sum. The direction is
+        /// the document the caller opened first: type 4 for a deposit, type 5 for a withdrawal.
         /// </summary>
         protected override FiscalResult CashIn(long sum) => PiritLibDriver.libCashInOut(string.Empty, sum).VikiPrintResult().ToFiscalResult();
 
