@@ -99,6 +99,21 @@ namespace Tests
         }
 
         [Fact]
+        public async Task TwoReceiptsStartedTogetherArePrintedOneAfterTheOther()
+        {
+            AssertOk(await _service.OpenSession("Иванов", true));
+
+            FiscalResult[] results = await Task.WhenAll(
+                _service.PrintSaleReceipt(Receipt(0m, null, new Payment(PaymentType.Cash, 210m, 0m)), true, false, true),
+                _service.PrintSaleReceipt(Receipt(0m, null, new Payment(PaymentType.PayCard, 210m, 0m)), true, false, true));
+
+            Assert.All(results, AssertOk);
+            Assert.Equal(
+                new[] { "beginFiscalReceipt(true)", "endFiscalReceipt(true)", "beginFiscalReceipt(true)", "endFiscalReceipt(true)" },
+                Journal().Where(l => l.StartsWith("beginFiscalReceipt") || l.StartsWith("endFiscalReceipt")));
+        }
+
+        [Fact]
         public async Task RefundReceiptTakesItsCashFromTheDrawer()
         {
             AssertOk(await _service.OpenSession("Иванов", true));

@@ -94,222 +94,222 @@ namespace Fiscal.Briririx
         }
 
         /// <summary>
-        /// Runs on a task and reads _needForceUpdateConnection without taking _locker; only
-        /// UpdateConnection inside it locks. The receipt is built in a fixed order: header cliche,
-        /// receipt info, separator, items with discounts, subtotal, one total per payment, footer
-        /// cliche, customer contact, end. A JposException at any step is turned into a FiscalResult
-        /// rather than thrown.
+        /// Runs on a task under _locker, so no other device command comes between its steps. The
+        /// receipt is built in a fixed order: header cliche, receipt info, separator, items with
+        /// discounts, subtotal, one total per payment, footer cliche, customer contact, end. A
+        /// JposException at any step is turned into a FiscalResult rather than thrown.
         /// </summary>
         private Task<FiscalResult> PrintReceipt(Receipt receipt, FiscalPrinterConst fptrRtType)
         {
             return Task.Factory.StartNew(() =>
             {
-                // ReSharper disable once InconsistentlySynchronizedField
-                try
+                lock (_locker)
                 {
-                    // The merged receipt replaces the argument, so every later step sees positions
-                    // that carry their own discounts.
-                    receipt = receipt.MergeDiscountToPositions();
-                    // ReSharper disable once InconsistentlySynchronizedField
-                    if (_needForceUpdateConnection)
-                    {
-                        FiscalResult updateConnectionResult = UpdateConnection();
-                        if (updateConnectionResult.Code != ResultCode.Ok)
-                        {
-                            return updateConnectionResult;
-                        }
-                    }
-                    // The cashier name is sent to the device before the receipt is begun, and only
-                    // when it is not blank.
-                    if (!string.IsNullOrWhiteSpace(receipt.Cashier))
-                    {
-                        _printer.WriteCashierName(receipt.Cashier);
-                    }
-                    // If starting the receipt fails, the connection is rebuilt once and the start
-                    // is retried. If the reconnect fails, the first exception is rethrown and the
-                    // outer catch turns it into the result.
                     try
                     {
-                        _printer.ResetPrinter();
-                        _printer.FiscalReceiptType = fptrRtType;
-                        _printer.BeginFiscalReceipt(_printer.CapSetHeader);
-                    }
-                    catch (JposException)
-                    {
-                        var result = this.UpdateConnection();
-                        if (result.Code != ResultCode.Ok)
+                        // The merged receipt replaces the argument, so every later step sees positions
+                        // that carry their own discounts.
+                        receipt = receipt.MergeDiscountToPositions();
+                        if (_needForceUpdateConnection)
                         {
-                            throw;
+                            FiscalResult updateConnectionResult = UpdateConnection();
+                            if (updateConnectionResult.Code != ResultCode.Ok)
+                            {
+                                return updateConnectionResult;
+                            }
                         }
-                        else
+                        // The cashier name is sent to the device before the receipt is begun, and only
+                        // when it is not blank.
+                        if (!string.IsNullOrWhiteSpace(receipt.Cashier))
+                        {
+                            _printer.WriteCashierName(receipt.Cashier);
+                        }
+                        // If starting the receipt fails, the connection is rebuilt once and the start
+                        // is retried. If the reconnect fails, the first exception is rethrown and the
+                        // outer catch turns it into the result.
+                        try
                         {
                             _printer.ResetPrinter();
                             _printer.FiscalReceiptType = fptrRtType;
-                            // The retry always passes true, while the first attempt passes
-                            // CapSetHeader.
-                            _printer.BeginFiscalReceipt(true);
+                            _printer.BeginFiscalReceipt(_printer.CapSetHeader);
                         }
-                    }
-                    // The cliche header is printed as text even when the device also has the
-                    // header lines stored by UpdateConnection. The line width is read for each
-                    // line's own font, so a wide line gets a narrower centering.
-                    foreach (FiscalFormatedString fiscalFormatedString in _fiscalSettingsRepository.Cliche.HeaderLines)
-                    {
-                        _printer.PrintText(
-                            GetInternalString(fiscalFormatedString.String,
-                            fiscalFormatedString.AlignCenter,
-                            fiscalFormatedString.ExtendChars,
-                            _printer.GetTextLength(fiscalFormatedString.ExtendChars ? FontNumber.DoubleFont : FontNumber.NormalFont)),
-                            fiscalFormatedString.ExtendChars ? FontNumber.DoubleFont : FontNumber.NormalFont);
-                    }
-                    // Width in normal-font characters, shared by all centred receipt info lines
-                    // below.
-                    int textLength = _printer.GetTextLength(FontNumber.NormalFont);
-                    if (!string.IsNullOrWhiteSpace(receipt.TradePoint))
-                    {
-                        _printer.PrintText(receipt.TradePoint.CenterLine(textLength), FontNumber.NormalFont);
-                    }
-                    if (!string.IsNullOrWhiteSpace(receipt.Cashier))
-                    {
-                        _printer.PrintText((FiscalStrings.Cashier + ": " + receipt.Cashier).CenterLine(textLength), FontNumber.NormalFont);
-                    }
-                    if (!string.IsNullOrWhiteSpace(receipt.Client))
-                    {
-                        _printer.PrintText((FiscalStrings.Client + ": " + receipt.Client).CenterLine(textLength), FontNumber.NormalFont);
-                    }
-                    if (!string.IsNullOrWhiteSpace(receipt.SaleNumber))
-                    {
-                        _printer.PrintText((FiscalStrings.SaleNumber + ": " + receipt.SaleNumber).CenterLine(textLength), FontNumber.NormalFont);
-                    }
-                    // Client is not part of this test, so a receipt with only a client line gets
-                    // no separator after the info block.
-                    if (!string.IsNullOrWhiteSpace(receipt.TradePoint)
-                        || !string.IsNullOrWhiteSpace(receipt.Cashier)
-                        || !string.IsNullOrWhiteSpace(receipt.SaleNumber)
-                    )
-                    {
+                        catch (JposException)
+                        {
+                            var result = this.UpdateConnection();
+                            if (result.Code != ResultCode.Ok)
+                            {
+                                throw;
+                            }
+                            else
+                            {
+                                _printer.ResetPrinter();
+                                _printer.FiscalReceiptType = fptrRtType;
+                                // The retry always passes true, while the first attempt passes
+                                // CapSetHeader.
+                                _printer.BeginFiscalReceipt(true);
+                            }
+                        }
+                        // The cliche header is printed as text even when the device also has the
+                        // header lines stored by UpdateConnection. The line width is read for each
+                        // line's own font, so a wide line gets a narrower centering.
+                        foreach (FiscalFormatedString fiscalFormatedString in _fiscalSettingsRepository.Cliche.HeaderLines)
+                        {
+                            _printer.PrintText(
+                                GetInternalString(fiscalFormatedString.String,
+                                fiscalFormatedString.AlignCenter,
+                                fiscalFormatedString.ExtendChars,
+                                _printer.GetTextLength(fiscalFormatedString.ExtendChars ? FontNumber.DoubleFont : FontNumber.NormalFont)),
+                                fiscalFormatedString.ExtendChars ? FontNumber.DoubleFont : FontNumber.NormalFont);
+                        }
+                        // Width in normal-font characters, shared by all centred receipt info lines
+                        // below.
+                        int textLength = _printer.GetTextLength(FontNumber.NormalFont);
+                        if (!string.IsNullOrWhiteSpace(receipt.TradePoint))
+                        {
+                            _printer.PrintText(receipt.TradePoint.CenterLine(textLength), FontNumber.NormalFont);
+                        }
+                        if (!string.IsNullOrWhiteSpace(receipt.Cashier))
+                        {
+                            _printer.PrintText((FiscalStrings.Cashier + ": " + receipt.Cashier).CenterLine(textLength), FontNumber.NormalFont);
+                        }
+                        if (!string.IsNullOrWhiteSpace(receipt.Client))
+                        {
+                            _printer.PrintText((FiscalStrings.Client + ": " + receipt.Client).CenterLine(textLength), FontNumber.NormalFont);
+                        }
+                        if (!string.IsNullOrWhiteSpace(receipt.SaleNumber))
+                        {
+                            _printer.PrintText((FiscalStrings.SaleNumber + ": " + receipt.SaleNumber).CenterLine(textLength), FontNumber.NormalFont);
+                        }
+                        // Client is not part of this test, so a receipt with only a client line gets
+                        // no separator after the info block.
+                        if (!string.IsNullOrWhiteSpace(receipt.TradePoint)
+                            || !string.IsNullOrWhiteSpace(receipt.Cashier)
+                            || !string.IsNullOrWhiteSpace(receipt.SaleNumber)
+                        )
+                        {
+                            PrintSeparator();
+                        }
+                        foreach (ReceiptPosition receiptPosition in receipt.CheckPositions)
+                        {
+                            // Some devices expect a position's discount before its item and others
+                            // after it. The two checks on CapOrderAdjustmentFirst together place each
+                            // nonzero discount exactly once.
+                            if (_printer.CapOrderAdjustmentFirst && receiptPosition.Discount != decimal.Zero)
+                            {
+                                _printer.PrintRecItemAdjustment(
+                                    FiscalPrinterConst.FptrAcBrc,
+                                    FiscalStrings.Discount,
+                                    ToJposDiscount(receiptPosition.Discount),
+                                    0);
+                            }
+                            // Only sale and refund types can reach here. Any other value fails on the
+                            // first position and ends as an unhandled exception in the task, not as a
+                            // FiscalResult.
+                            switch (fptrRtType)
+                            {
+                                case FiscalPrinterConst.FptrAcGrd:
+                                    // Every amount is converted to integer device units, for example
+                                    // 12.50 with 2 decimal places gives 1250.
+                                    _printer.PrintRecItem(
+                                        receiptPosition.Name,
+                                        ToJposMoney(receiptPosition.NetPrice),
+                                        ToJposAmount(receiptPosition.Quantity),
+                                        0,
+                                        ToJposMoney(receiptPosition.UnitPrice),
+                                        "");
+                                    break;
+                                case FiscalPrinterConst.FptrAcPlz:
+                                    _printer.PrintRecItemRefund(
+                                        receiptPosition.Name,
+                                        ToJposMoney(receiptPosition.NetPrice),
+                                        ToJposAmount(receiptPosition.Quantity),
+                                        0,
+                                        ToJposMoney(receiptPosition.UnitPrice),
+                                        "");
+                                    break;
+                                default:
+                                    // ArgumentOutOfRangeException is not a JposException, so it
+                                    // escapes the catch below and faults the returned task.
+                                    throw new ArgumentOutOfRangeException("unknown FiscalPrinterConst");
+                            }
+                            if (!_printer.CapOrderAdjustmentFirst && receiptPosition.Discount != decimal.Zero)
+                            {
+                                _printer.PrintRecItemAdjustment(
+                                    FiscalPrinterConst.FptrAcBrc,
+                                    FiscalStrings.Discount,
+                                    ToJposDiscount(receiptPosition.Discount),
+                                    0);
+                            }
+                        }
+                        // The subtotal is the sum of the payments, not of the positions. With no
+                        // payments it is 0 and no totals are printed.
+                        long fullPrice = ToJposMoney(receipt.Payments.Sum(t => t.PaymentSumm));
                         PrintSeparator();
+                        _printer.PrintRecSubtotal(fullPrice);
+                        // One PrintRecTotal call is made per payment, all against the same full price,
+                        // so split payments add up on the device. An unknown payment type faults the
+                        // task the same way as an unknown receipt type.
+                        foreach (Payment payment in receipt.Payments)
+                        {
+                            string paymentTypeDescription;
+                            switch (payment.PaymentType)
+                            {
+                                case PaymentType.Cash:
+                                    paymentTypeDescription = FiscalStrings.ByCash;
+                                    break;
+                                case PaymentType.Advance:
+                                    paymentTypeDescription = FiscalStrings.ByAdvance;
+                                    break;
+                                case PaymentType.Other:
+                                    paymentTypeDescription = FiscalStrings.ByOther;
+                                    break;
+                                case PaymentType.PayCard:
+                                    paymentTypeDescription = FiscalStrings.ByPayCard;
+                                    break;
+                                case PaymentType.Credit:
+                                    paymentTypeDescription = FiscalStrings.ByCredit;
+                                    break;
+                                default:
+                                    throw new ArgumentOutOfRangeException("PaymentType");
+                            }
+                            // The second argument is this payment's share, converted like every other
+                            // amount.
+                            _printer.PrintRecTotal(
+                                fullPrice,
+                                ToJposMoney(payment.PaymentSumm),
+                                paymentTypeDescription);
+                        }
+                        foreach (FiscalFormatedString fiscalFormatedString in _fiscalSettingsRepository.Cliche.FooterLines)
+                        {
+                            _printer.PrintText(
+                                GetInternalString(fiscalFormatedString.String,
+                                fiscalFormatedString.AlignCenter,
+                                fiscalFormatedString.ExtendChars,
+                                _printer.GetTextLength(fiscalFormatedString.ExtendChars ? FontNumber.DoubleFont : FontNumber.NormalFont)),
+                                fiscalFormatedString.ExtendChars ? FontNumber.DoubleFont : FontNumber.NormalFont);
+                        }
+                        // A value containing '@' is sent as an email address; anything else is sent as
+                        // a phone number.
+                        if (!string.IsNullOrWhiteSpace(receipt.CustomerEmailOrPhone))
+                        {
+                            if (receipt.CustomerEmailOrPhone.Contains("@"))
+                            {
+                                _printer.FsWriteCustomerEmail(receipt.CustomerEmailOrPhone);
+                            }
+                            else
+                            {
+                                _printer.FsWriteCustomerPhone(receipt.CustomerEmailOrPhone);
+                            }
+                        }
+                        // CapSetTrailer decides whether the stored trailer is printed, even though the
+                        // footer cliche was already printed as text above.
+                        _printer.EndFiscalReceipt(_printer.CapSetTrailer);
+                        return FiscalResult.Ok();
                     }
-                    foreach (ReceiptPosition receiptPosition in receipt.CheckPositions)
+                    catch (JposException jposException)
                     {
-                        // Some devices expect a position's discount before its item and others
-                        // after it. The two checks on CapOrderAdjustmentFirst together place each
-                        // nonzero discount exactly once.
-                        if (_printer.CapOrderAdjustmentFirst && receiptPosition.Discount != decimal.Zero)
-                        {
-                            _printer.PrintRecItemAdjustment(
-                                FiscalPrinterConst.FptrAcBrc,
-                                FiscalStrings.Discount,
-                                ToJposDiscount(receiptPosition.Discount),
-                                0);
-                        }
-                        // Only sale and refund types can reach here. Any other value fails on the
-                        // first position and ends as an unhandled exception in the task, not as a
-                        // FiscalResult.
-                        switch (fptrRtType)
-                        {
-                            case FiscalPrinterConst.FptrAcGrd:
-                                // Every amount is converted to integer device units, for example
-                                // 12.50 with 2 decimal places gives 1250.
-                                _printer.PrintRecItem(
-                                    receiptPosition.Name,
-                                    ToJposMoney(receiptPosition.NetPrice),
-                                    ToJposAmount(receiptPosition.Quantity),
-                                    0,
-                                    ToJposMoney(receiptPosition.UnitPrice),
-                                    "");
-                                break;
-                            case FiscalPrinterConst.FptrAcPlz:
-                                _printer.PrintRecItemRefund(
-                                    receiptPosition.Name,
-                                    ToJposMoney(receiptPosition.NetPrice),
-                                    ToJposAmount(receiptPosition.Quantity),
-                                    0,
-                                    ToJposMoney(receiptPosition.UnitPrice),
-                                    "");
-                                break;
-                            default:
-                                // ArgumentOutOfRangeException is not a JposException, so it
-                                // escapes the catch below and faults the returned task.
-                                throw new ArgumentOutOfRangeException("unknown FiscalPrinterConst");
-                        }
-                        if (!_printer.CapOrderAdjustmentFirst && receiptPosition.Discount != decimal.Zero)
-                        {
-                            _printer.PrintRecItemAdjustment(
-                                FiscalPrinterConst.FptrAcBrc,
-                                FiscalStrings.Discount,
-                                ToJposDiscount(receiptPosition.Discount),
-                                0);
-                        }
+                        return GetResult(jposException);
                     }
-                    // The subtotal is the sum of the payments, not of the positions. With no
-                    // payments it is 0 and no totals are printed.
-                    long fullPrice = ToJposMoney(receipt.Payments.Sum(t => t.PaymentSumm));
-                    PrintSeparator();
-                    _printer.PrintRecSubtotal(fullPrice);
-                    // One PrintRecTotal call is made per payment, all against the same full price,
-                    // so split payments add up on the device. An unknown payment type faults the
-                    // task the same way as an unknown receipt type.
-                    foreach (Payment payment in receipt.Payments)
-                    {
-                        string paymentTypeDescription;
-                        switch (payment.PaymentType)
-                        {
-                            case PaymentType.Cash:
-                                paymentTypeDescription = FiscalStrings.ByCash;
-                                break;
-                            case PaymentType.Advance:
-                                paymentTypeDescription = FiscalStrings.ByAdvance;
-                                break;
-                            case PaymentType.Other:
-                                paymentTypeDescription = FiscalStrings.ByOther;
-                                break;
-                            case PaymentType.PayCard:
-                                paymentTypeDescription = FiscalStrings.ByPayCard;
-                                break;
-                            case PaymentType.Credit:
-                                paymentTypeDescription = FiscalStrings.ByCredit;
-                                break;
-                            default:
-                                throw new ArgumentOutOfRangeException("PaymentType");
-                        }
-                        // The second argument is this payment's share, converted like every other
-                        // amount.
-                        _printer.PrintRecTotal(
-                            fullPrice,
-                            ToJposMoney(payment.PaymentSumm),
-                            paymentTypeDescription);
-                    }
-                    foreach (FiscalFormatedString fiscalFormatedString in _fiscalSettingsRepository.Cliche.FooterLines)
-                    {
-                        _printer.PrintText(
-                            GetInternalString(fiscalFormatedString.String,
-                            fiscalFormatedString.AlignCenter,
-                            fiscalFormatedString.ExtendChars,
-                            _printer.GetTextLength(fiscalFormatedString.ExtendChars ? FontNumber.DoubleFont : FontNumber.NormalFont)),
-                            fiscalFormatedString.ExtendChars ? FontNumber.DoubleFont : FontNumber.NormalFont);
-                    }
-                    // A value containing '@' is sent as an email address; anything else is sent as
-                    // a phone number.
-                    if (!string.IsNullOrWhiteSpace(receipt.CustomerEmailOrPhone))
-                    {
-                        if (receipt.CustomerEmailOrPhone.Contains("@"))
-                        {
-                            _printer.FsWriteCustomerEmail(receipt.CustomerEmailOrPhone);
-                        }
-                        else
-                        {
-                            _printer.FsWriteCustomerPhone(receipt.CustomerEmailOrPhone);
-                        }
-                    }
-                    // CapSetTrailer decides whether the stored trailer is printed, even though the
-                    // footer cliche was already printed as text above.
-                    _printer.EndFiscalReceipt(_printer.CapSetTrailer);
-                    return FiscalResult.Ok();
-                }
-                catch (JposException jposException)
-                {
-                    return GetResult(jposException);
                 }
             });
         }
