@@ -958,6 +958,17 @@ namespace Fiscal.Briririx
         /// </summary>
         public void Dispose()
         {
+            lock (_locker)
+            {
+                _fiscalSettingsRepository.ShtrihConnectSettingsChanged -= FiscalSettingsRepositoryOnAtolConnectSettingsChanged;
+                _fiscalSettingsRepository.PrintDocumentOnOpenSessionChanged -= FiscalSettingsRepositoryOnPrintDocumentOnOpenSessionChanged;
+                _fiscalSettingsRepository.ClicheChanged -= FiscalSettingsRepositoryOnClicheChanged;
+                // Close ECR if it is not already closed; closing also releases the claim
+                if (_printer.State != JposConst.JposBcNibble)
+                {
+                    _printer.Close();
+                }
+            }
         }
         #endregion
         #endregion
