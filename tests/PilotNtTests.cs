@@ -119,18 +119,30 @@ namespace Tests
             Environment.SetEnvironmentVariable("PILOT_NT_CARD", "2200150012349876=2912");
             try
             {
-                string last4 = null, hash = null;
+                var last4 = new StringBuilder(5);
+                var hash = new StringBuilder(PilotNtApi.DefineConstants.CARD_HASH_LEN);
                 Assert.Equal(0, Api.TestPinpad());
-                Assert.Equal(0, Api.ReadCard(ref last4, ref hash));
+                Assert.Equal(0, Api.ReadCard(last4, hash));
 
-                Assert.Equal("9876", last4);
-                Assert.Matches("^[0-9a-f]{40}$", hash);
+                Assert.Equal("9876", last4.ToString());
+                Assert.Matches("^[0-9a-f]{40}$", hash.ToString());
                 Assert.Equal(new[] { "TestPinpad -> 0", "ReadCard -> 0 Last4Digits=9876 Hash=" + hash }, Journal());
             }
             finally
             {
                 Environment.SetEnvironmentVariable("PILOT_NT_CARD", null);
             }
+        }
+
+        [Fact]
+        public void CardHolderAnswerComesBackInTheCallersBuffer()
+        {
+            var answer = new StringBuilder(PilotNtApi.DefineConstants.CARD_HOLDER_ANSWER_LEN);
+
+            Assert.Equal(0, Api.AskCardHolderAbout("Печатать чек?", answer, (uint)answer.Capacity));
+
+            Assert.Equal("ДА", answer.ToString());
+            Assert.Equal($"AskCardHolderAbout question=Печатать чек? answerLength={answer.Capacity} -> 0 ДА", Journal()[0]);
         }
 
         [Fact]
@@ -153,20 +165,20 @@ namespace Tests
         public void ContextKeepsValuesUntilFreed()
         {
             var ctx = Api.ctxAlloc();
-            string pan = null;
+            var pan = new StringBuilder(PilotNtApi.DefineConstants.MAX_PAN_N + 1);
             int cardType = 0;
 
             Assert.NotEqual(0, ctx);
             Assert.Equal(0, Api.ctxSetString(ctx, PilotNtApi.EParameterName.PAR_PAN, "4276380012345678"));
             Assert.Equal(0, Api.ctxSetInt(ctx, PilotNtApi.EParameterName.PAR_CARD_TYPE, 2));
-            Assert.Equal(0, Api.ctxGetString(ctx, PilotNtApi.EParameterName.PAR_PAN, ref pan, PilotNtApi.DefineConstants.MAX_PAN_N + 1));
+            Assert.Equal(0, Api.ctxGetString(ctx, PilotNtApi.EParameterName.PAR_PAN, pan, pan.Capacity));
             Assert.Equal(0, Api.ctxGetInt(ctx, PilotNtApi.EParameterName.PAR_CARD_TYPE, ref cardType));
             Assert.NotEqual(0, Api.ctxGetInt(ctx, PilotNtApi.EParameterName.PAR_OWN_CARD, ref cardType));
             Api.ctxFree(ctx);
 
-            Assert.Equal("4276380012345678", pan);
+            Assert.Equal("4276380012345678", pan.ToString());
             Assert.Equal(2, cardType);
-            Assert.NotEqual(0, Api.ctxGetString(ctx, PilotNtApi.EParameterName.PAR_PAN, ref pan, 20));
+            Assert.NotEqual(0, Api.ctxGetString(ctx, PilotNtApi.EParameterName.PAR_PAN, pan, pan.Capacity));
             Assert.Equal($"ctxSetString ctx={ctx} name=2 str=4276380012345678 -> 0", Journal()[1]);
             Assert.Equal($"ctxFree ctx={ctx}", Journal().AsEnumerable().Reverse().Skip(1).First());
         }

@@ -77,7 +77,8 @@ namespace PilotNt
             // Оставлено в связи с опечаткой в заголовочном файле
             public const int MAX_FIO_N = 58;
             /// <summary>
-            /// Buffer size for the answer of AskCardHolderAbout. Pass it as answerLength.
+            /// Buffer size for the answer of AskCardHolderAbout: the capacity of its StringBuilder,
+            /// passed as answerLength.
             /// </summary>
             public const int CARD_HOLDER_ANSWER_LEN = 256;
             public const int CARD_ID_LEN = 25;
@@ -538,19 +539,24 @@ namespace PilotNt
             public static extern int TestPinpad();
             // Тест ПИН-пада. Запускает процедуру тестирования ПИН-пада. Если все прошло успешно, то нажатие на кнопку ПИН-пада отображается как '*'
 
+            /// <summary>
+            /// The native code writes into the StringBuilders' buffers, as in all the card reading
+            /// calls below. Set the capacities before the call: at least 5 for Last4Digits and
+            /// CARD_HASH_LEN = 41 for Hash.
+            /// </summary>
             [DllImport(_pilotNtLibrary, EntryPoint = "_ReadCard", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-            public static extern int ReadCard(ref string Last4Digits, ref string Hash);
+            public static extern int ReadCard(StringBuilder Last4Digits, StringBuilder Hash);
             // Чтение реквизитов карты. Функция возвращает TRUE, если карта обработана успешно, что значит, что карта вставлена на положенное место
             // либо протянута - зависит от считывателя - в таком случае в строку Last4Digits возвращаются последние 4 цифры номера карты, а в строку Hash - ее хеш.
             // Реквизиты необходимо переслать любой специализированной системе, которая выполнит авторизацию по карте и вернет ответ.
 
             [DllImport(_pilotNtLibrary, EntryPoint = "_ReadCardSB", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-            public static extern int ReadCardSB(ref string Last4Digits, ref string Hash);
+            public static extern int ReadCardSB(StringBuilder Last4Digits, StringBuilder Hash);
             // Чтение реквизитов карты. Функция возвращает TRUE, если карта обработана успешно, что значит, что карта вставлена на положенное место
             // либо протянута - зависит от считывателя - в таком случае в строку Last4Digits возвращаются последние 4 цифры номера карты, а в строку Hash - ее хеш
 
             [DllImport(_pilotNtLibrary, EntryPoint = "_ReadCardWithType", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-            public static extern int ReadCardWithType(ref string Last4Digits, ref string Hash, ref int pCardType,
+            public static extern int ReadCardWithType(StringBuilder Last4Digits, StringBuilder Hash, ref int pCardType,
                 ref int pIsOwnCard);
             // Чтение реквизитов карты. Функция возвращает TRUE, если карта обработана успешно, что значит, что карта вставлена на положенное место
             // либо протянута - зависит от считывателя - в таком случае в строку Last4Digits возвращаются последние 4 цифры номера карты, а в строку Hash - ее хеш.
@@ -558,7 +564,7 @@ namespace PilotNt
             // pIsOwnCard - признак, что карта Сбербанка (1) или другого банка (0)
 
             [DllImport(_pilotNtLibrary, EntryPoint = "_ReadMaskedCardWithType", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-            public static extern int ReadMaskedCardWithType(ref string PAN, ref string Hash, ref int pCardType, ref int pIsOwnCard);
+            public static extern int ReadMaskedCardWithType(StringBuilder PAN, StringBuilder Hash, ref int pCardType, ref int pIsOwnCard);
             // Чтение реквизитов карты. Функция возвращает TRUE, если карта обработана успешно, что значит, что карта вставлена на положенное место
             // либо протянута - зависит от считывателя.
             // PAN - сокращённый номер карты с маской на принт или как есть.
@@ -567,24 +573,24 @@ namespace PilotNt
             // pIsOwnCard - признак, что карта Сбербанка (1) или другого банка (0)
 
             [DllImport(_pilotNtLibrary, EntryPoint = "_ReadTrack2", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-            public static extern int ReadTrack2(ref string Track2);
+            public static extern int ReadTrack2(StringBuilder Track2);
             // Чтение реквизита карты Track2. Эта функция, в отличие от предыдущих, только "выдёргивает" данные из считанной карты
             // и возвращает Track2. Используется, как правило, для считывания карт, не являющихся банковскими - например, карта лояльности.
 
             [DllImport(_pilotNtLibrary, EntryPoint = "_ReadCardTrack3", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-            public static extern int ReadCardTrack3(ref string Last4Digits, ref string Hash, ref string pTrack3);
+            public static extern int ReadCardTrack3(StringBuilder Last4Digits, StringBuilder Hash, StringBuilder pTrack3);
             // Возвращает track3
 
             [DllImport(_pilotNtLibrary, EntryPoint = "_ReadSbercard", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-            public static extern int ReadSbercard(ref string CardNo, ref string ClientName);
+            public static extern int ReadSbercard(StringBuilder CardNo, StringBuilder ClientName);
             // только для ДБО
 
             [DllImport(_pilotNtLibrary, EntryPoint = "_ReadCardAndName", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-            public static extern int ReadCardAndName(ref string pTrack2, ref string ValidThru, ref string pName);
+            public static extern int ReadCardAndName(StringBuilder pTrack2, StringBuilder ValidThru, StringBuilder pName);
             // Только для ДБО. Отдает Track2, ValidThru и Name карты. Track2 отдается для обратной совместимости. ValidThru и Name -- в строковом формате.
 
             [DllImport(_pilotNtLibrary, EntryPoint = "_ReadCardFull", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-            public static extern int ReadCardFull(ref string CardNo, ref string ValidThru);
+            public static extern int ReadCardFull(StringBuilder CardNo, StringBuilder ValidThru);
             // только для ДБО
 
             [DllImport(_pilotNtLibrary, EntryPoint = "_ReadCardContext", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
@@ -593,7 +599,7 @@ namespace PilotNt
 
 
             [DllImport(_pilotNtLibrary, EntryPoint = "_AskCardHolderAbout", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-            public static extern int AskCardHolderAbout(string question, ref string answer, uint answerLength);
+            public static extern int AskCardHolderAbout(string question, StringBuilder answer, uint answerLength);
 
             //функция заменяет текст в консольном меню
             [DllImport(_pilotNtLibrary, EntryPoint = "_SetGUIHandles", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
@@ -865,11 +871,11 @@ namespace PilotNt
             [DllImport(_pilotNtLibrary, EntryPoint = "_ctxSetBinary", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
             public static extern int ctxSetBinary(int ctx, EParameterName name, ref byte val, int sz);
             /// <summary>
-            /// sz is the size of the receiving buffer. Values longer than sz cannot be returned in
-            /// full.
+            /// sz is the size of the receiving buffer, the capacity of the StringBuilder. Values
+            /// longer than sz cannot be returned in full.
             /// </summary>
             [DllImport(_pilotNtLibrary, EntryPoint = "_ctxGetString", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-            public static extern int ctxGetString(int ctx, EParameterName name, ref string str, int sz);
+            public static extern int ctxGetString(int ctx, EParameterName name, StringBuilder str, int sz);
             /// <summary>
             /// The integer value is written through pVal. The return value reports the call result,
             /// not the parameter.

@@ -3,13 +3,13 @@
  * libpilot_nt.so (the name Mono probes for "pilot_nt.dll"). It exports one call of each group that
  * PilotNt.PilotNtApi.GlobalMembers declares and a caller uses, in the forms declared there as they
  * marshal under Mono on 64-bit Linux: Cdecl, ANSI strings, 32-bit int/uint, auth_answer packed to
- * 1 byte with Check as a char pointer, `ref string` as char **, context handles as int.
+ * 1 byte with Check as a char pointer, a StringBuilder as the caller's char buffer, context handles as int.
  *
  * The terminal keeps: the card on its reader (env PILOT_NT_CARD, track2), the last authorisation
  * and its state, the day's totals since the last day close, and the allocated contexts.
  * The amount DECLINED_AMOUNT (999.99 rub) is declined by the "host" with RCode "51".
- * Strings handed back (Check, ref string) are malloc'ed here and the marshaller frees them; the
- * marshaller's copy of a string passed in there is freed here when it is replaced.
+ * The Check handed back is malloc'ed here and the marshaller frees it; the marshaller's copy of a
+ * Check passed in is freed here when it is replaced.
  * Every call is appended as one line, with its arguments, to the file named by STUB_JOURNAL.
  */
 #include <stdarg.h>
@@ -27,6 +27,7 @@
 #define TERMINAL_ID "00924617"
 #define VERSION 0x00010000u
 #define DEFAULT_CARD "4276380012345678=28121010000000000000"
+#define HOLDER_ANSWER "ДА"
 
 /* Return codes of this stand-in: 0 is success. */
 #define ERR_ARGUMENT 1      /* unknown operation, zero amount, no card number */
@@ -260,23 +261,31 @@ EXPORT int32_t _TestPinpad(void)
     return 0;
 }
 
-/* 016 passes `ref string` for both: a pointer to the string pointer, which gets a new string. */
-EXPORT int32_t _ReadCard(char **last4_digits, char **hash)
+/* Writes into the caller's buffers: 4 digits and 40 hex digits, each with its terminator. */
+EXPORT int32_t _ReadCard(char *last4_digits, char *hash)
 {
-    char pan[32], digest[41];
+    char pan[32];
     card_number(NULL, pan, sizeof pan);
     if (strlen(pan) < 12)
     {
         journal("ReadCard -> %d", ERR_ARGUMENT);
         return ERR_ARGUMENT;
     }
-    card_hash(pan, digest);
-    free(*last4_digits);
-    *last4_digits = copy(pan + strlen(pan) - 4);
-    free(*hash);
-    *hash = copy(digest);
-    journal("ReadCard -> 0 Last4Digits=%s Hash=%s", *last4_digits, *hash);
+    card_hash(pan, hash);
+    strcpy(last4_digits, pan + strlen(pan) - 4);
+    journal("ReadCard -> 0 Last4Digits=%s Hash=%s", last4_digits, hash);
     return 0;
+}
+
+/* The holder keys HOLDER_ANSWER on the pinpad; it is written into answer, cut to answerLength - 1. */
+EXPORT int32_t _AskCardHolderAbout(const char *question, char *answer, uint32_t answerLength)
+{
+    int32_t result = answer != NULL && answerLength > 0 ? 0 : ERR_ARGUMENT;
+    if (result == 0)
+        snprintf(answer, answerLength, "%s", HOLDER_ANSWER);
+    journal("AskCardHolderAbout question=%s answerLength=%u -> %d %s", text(question), answerLength, result,
+        result == 0 ? answer : "");
+    return result;
 }
 
 EXPORT int32_t _GetTerminalID(char *terminal_id)
@@ -342,18 +351,13 @@ EXPORT int32_t _ctxSetInt(int32_t ctx, int32_t name, int32_t val)
     return result;
 }
 
-/* 016 passes `ref string str`: the value, cut to sz - 1 characters, comes back as a new string. */
-EXPORT int32_t _ctxGetString(int32_t ctx, int32_t name, char **str, int32_t sz)
+/* The value, cut to sz - 1 characters, is written into the caller's buffer str of sz bytes. */
+EXPORT int32_t _ctxGetString(int32_t ctx, int32_t name, char *str, int32_t sz)
 {
     int32_t result = valid(ctx, name) && contexts[ctx - 1].has_str[name] && sz > 0 ? 0 : ERR_NO_CONTEXT;
     if (result == 0)
-    {
-        free(*str);
-        *str = copy(contexts[ctx - 1].str[name]);
-        if (strlen(*str) >= (size_t)sz)
-            (*str)[sz - 1] = 0;
-    }
-    journal("ctxGetString ctx=%d name=%d sz=%d -> %d %s", ctx, name, sz, result, result == 0 ? *str : "");
+        snprintf(str, sz, "%s", contexts[ctx - 1].str[name]);
+    journal("ctxGetString ctx=%d name=%d sz=%d -> %d %s", ctx, name, sz, result, result == 0 ? str : "");
     return result;
 }
 
