@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Text;
 using System.Text.RegularExpressions;
 using PilotNt;
@@ -143,6 +144,44 @@ namespace Tests
 
             Assert.Equal("ДА", answer.ToString());
             Assert.Equal($"AskCardHolderAbout question=Печатать чек? answerLength={answer.Capacity} -> 0 ДА", Journal()[0]);
+        }
+
+        [Fact]
+        public void PaymentInfoChainReachesTheAuthorisation()
+        {
+            var goods = new PilotNtApi.payment_info_item { dwTag = 2, Value = "Молоко", Flags = 1 };
+            var next = Marshal.AllocHGlobal(Marshal.SizeOf(goods));
+            try
+            {
+                Marshal.StructureToPtr(goods, next, false);
+                var payinfo = new PilotNtApi.payment_info_item { dwTag = 1, Value = "4607001", pNextItem = next };
+                var answer = new PilotNtApi.auth_answer14 { ans = { TType = (int)PilotNtApi.OpetationTypes.OP_PURCHASE, Amount = 8990 } };
+
+                Assert.Equal(0, Api.card_authorize14(null, ref answer, ref payinfo));
+
+                Assert.Equal("00", answer.ans.RCode);
+                Assert.EndsWith(" payinfo=1:4607001/0 2:Молоко/1", Journal()[0]);
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(next);
+            }
+        }
+
+        [Fact]
+        public void MultiAuthCompletionGetsThePreauthorisationChain()
+        {
+            var answer = new PilotNtApi.auth_answer8();
+            var preauths = new[]
+            {
+                new PilotNtApi.preauth_rec { Amount = 10000, RRN = "000000000011", Last4Digits = "5678" },
+                new PilotNtApi.preauth_rec { Amount = 2550, RRN = "000000000012", Last4Digits = "5678" },
+            };
+
+            Assert.Equal(0, Api.card_complete_multi_auth8(null, ref answer, preauths, preauths.Length));
+
+            Assert.Equal("00", answer.auth_answ.RCode);
+            Assert.Equal("card_complete_multi_auth8 track2=(null) NumAuths=2 preauths=10000/000000000011/5678 2550/000000000012/5678 -> 0", Journal()[0]);
         }
 
         [Fact]

@@ -484,11 +484,10 @@ namespace PilotNt
             public string Value; // значение, используется если тег - строка
             public byte Flags; // флаг типов полей
             /// <summary>
-            /// A chain of items is formed through this field. It is declared as object, so its
-            /// marshalled form is decided by the default object marshalling, not by a plain native
-            /// pointer type.
+            /// A chain of items is formed through this field: the native address of the next item,
+            /// or IntPtr.Zero for the last one.
             /// </summary>
-            public object pNextItem; // адрес следующей структуры
+            public IntPtr pNextItem; // адрес следующей структуры
         }
 
         // preauth_rec
@@ -686,7 +685,7 @@ namespace PilotNt
 
             // Аналогично card_authorize6, но с расширенной информацией о платеже payinfo
             [DllImport(_pilotNtLibrary, EntryPoint = "_card_authorize6_ext", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-            public static extern int card_authorize6_ext(string track2, ref auth_answer6 auth_answer, payment_info_item payinfo);
+            public static extern int card_authorize6_ext(string track2, ref auth_answer6 auth_answer, ref payment_info_item payinfo);
 
 
             // Аналогично card_authorize3, но добавлены параметры
@@ -707,7 +706,7 @@ namespace PilotNt
             // используется только как окончание мульти дистрибюции при выходе с грубой ошибкой для уже отправленных
             // дистрибюций.
             [DllImport(_pilotNtLibrary, EntryPoint = "_card_complete_multi_auth8", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-            public static extern int card_complete_multi_auth8(string track2, ref auth_answer8 auth_ans, preauth_rec pPreAuthList, int NumAuths);
+            public static extern int card_complete_multi_auth8(string track2, ref auth_answer8 auth_ans, preauth_rec[] pPreAuthList, int NumAuths);
 
             // Аналогично card_authorize7, но добавлен параметр
             //    get_ans.Hash - hash карты.
@@ -735,7 +734,7 @@ namespace PilotNt
             // информацию при платеже, в том числе данные для чека: сведения о карте эмитента и данные о
             // покупке - цена, кол-во, название товара, код товара.
             [DllImport(_pilotNtLibrary, EntryPoint = "_card_authorize14", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-            public static extern int card_authorize14(string track2, ref auth_answer14 auth_answer, payment_info_item payinfo);
+            public static extern int card_authorize14(string track2, ref auth_answer14 auth_answer, ref payment_info_item payinfo);
 
             // То же, что card_authorize14, но добавлены параметры dataIn, dataOut - интерфейс терминального
             // контекста. Установка и/или чтение параметров терминального контекста производится при помощи API
@@ -743,7 +742,7 @@ namespace PilotNt
             // необходимо сохранить результат выполнения  функции ctxAlloc (переменная ctx). Этот результат
             // будет использоваться для создания параметров dataIn, dataOut
             [DllImport(_pilotNtLibrary, EntryPoint = "_card_authorize15", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-            public static extern int card_authorize15(string track2, ref auth_answer14 auth_answer, payment_info_item payinfo, int dataIn, int dataOut);
+            public static extern int card_authorize15(string track2, ref auth_answer14 auth_answer, ref payment_info_item payinfo, int dataIn, int dataOut);
 
             #endregion _card_authorize, _sber_balance_inquiry и версии
 

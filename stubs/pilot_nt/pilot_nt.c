@@ -2,8 +2,9 @@
  * Stand-in for Sberbank's native pilot_nt.dll and the card terminal behind it, built with gcc as
  * libpilot_nt.so (the name Mono probes for "pilot_nt.dll"). It exports one call of each group that
  * PilotNt.PilotNtApi.GlobalMembers declares and a caller uses, in the forms declared there as they
- * marshal under Mono on 64-bit Linux: Cdecl, ANSI strings, 32-bit int/uint, auth_answer packed to
- * 1 byte with Check as a char pointer, a StringBuilder as the caller's char buffer, context handles as int.
+ * marshal under Mono on 64-bit Linux: Cdecl, ANSI strings, 32-bit int/uint, structs packed to 1 byte
+ * and passed by pointer (auth_answer with Check as a char pointer; an extended answer is read as the
+ * auth_answer it starts with), a StringBuilder as the caller's char buffer, context handles as int.
  *
  * The terminal keeps: the card on its reader (env PILOT_NT_CARD, track2), the last authorisation
  * and its state, the day's totals since the last day close, and the allocated contexts.
@@ -44,6 +45,22 @@ struct auth_answer
     char AMessage[16];
     int32_t CType;
     char *Check;
+};
+
+struct payment_info_item
+{
+    uint32_t dwTag;
+    char Value[128];
+    uint8_t Flags;
+    struct payment_info_item *pNextItem;
+};
+
+struct preauth_rec
+{
+    uint32_t Amount;
+    char RRN[13];
+    char Last4Digits[5];
+    uint16_t ErrorCode;
 };
 #pragma pack(pop)
 
@@ -147,7 +164,8 @@ static void answer(struct auth_answer *ans, const char *rcode, const char *messa
     ans->Check = check;
 }
 
-EXPORT int32_t _card_authorize(const char *track2, struct auth_answer *ans)
+/* details (the extended calls' arguments) ends the journal line of the call named call. */
+static int32_t authorize(const char *call, const char *track2, struct auth_answer *ans, const char *details)
 {
     char pan[32], slip[512], auth_code[7] = "";
     const char *name, *operation;
@@ -157,7 +175,7 @@ EXPORT int32_t _card_authorize(const char *track2, struct auth_answer *ans)
     card_number(track2, pan, sizeof pan);
     if ((ans->TType != OP_PURCHASE && ans->TType != OP_RETURN) || ans->Amount == 0 || strlen(pan) < 12)
     {
-        journal("card_authorize track2=%s TType=%d Amount=%u -> %d", text(track2), ans->TType, ans->Amount, ERR_ARGUMENT);
+        journal("%s track2=%s TType=%d Amount=%u -> %d%s", call, text(track2), ans->TType, ans->Amount, ERR_ARGUMENT, details);
         answer(ans, "12", "INVALID TRANS", NULL);
         return ERR_ARGUMENT;
     }
@@ -182,9 +200,37 @@ EXPORT int32_t _card_authorize(const char *track2, struct auth_answer *ans)
         declined ? "" : "Код авторизации: ", auth_code, declined ? "ОТКАЗАНО" : "\nОДОБРЕНО");
     answer(ans, declined ? "51" : "00", declined ? "DECLINED" : "APPROVED", copy(slip));
     result = declined ? ERR_DECLINED : 0;
-    journal("card_authorize track2=%s TType=%d Amount=%u -> %d RCode=%s CType=%d AuthCode=%s",
-        text(track2), ans->TType, ans->Amount, result, ans->RCode, ans->CType, auth_code);
+    journal("%s track2=%s TType=%d Amount=%u -> %d RCode=%s CType=%d AuthCode=%s%s",
+        call, text(track2), ans->TType, ans->Amount, result, ans->RCode, ans->CType, auth_code, details);
     return result;
+}
+
+EXPORT int32_t _card_authorize(const char *track2, struct auth_answer *ans)
+{
+    return authorize("card_authorize", track2, ans, "");
+}
+
+/* payinfo: the first of a chain of items (tag, value, flags), journalled as " payinfo=tag:value/flags ...". */
+EXPORT int32_t _card_authorize14(const char *track2, struct auth_answer *ans, const struct payment_info_item *payinfo)
+{
+    char details[1024] = " payinfo=";
+    for (; payinfo != NULL; payinfo = payinfo->pNextItem)
+        snprintf(details + strlen(details), sizeof details - strlen(details), "%u:%.128s/%u%s",
+            payinfo->dwTag, payinfo->Value, payinfo->Flags, payinfo->pNextItem != NULL ? " " : "");
+    return authorize("card_authorize14", track2, ans, details);
+}
+
+/* Completes the NumAuths preauthorisations of pPreAuthList, journalled as Amount/RRN/Last4Digits. */
+EXPORT int32_t _card_complete_multi_auth8(const char *track2, struct auth_answer *ans,
+    const struct preauth_rec *pPreAuthList, int32_t NumAuths)
+{
+    char list[1024] = "";
+    for (int32_t i = 0; i < NumAuths && pPreAuthList != NULL; i++)
+        snprintf(list + strlen(list), sizeof list - strlen(list), "%s%u/%.13s/%.5s", i > 0 ? " " : "",
+            pPreAuthList[i].Amount, pPreAuthList[i].RRN, pPreAuthList[i].Last4Digits);
+    answer(ans, "00", "APPROVED", NULL);
+    journal("card_complete_multi_auth8 track2=%s NumAuths=%d preauths=%s -> 0", text(track2), NumAuths, list);
+    return 0;
 }
 
 static char *day_report(const char *title)
