@@ -140,6 +140,18 @@ namespace Tests
         }
 
         [Fact]
+        public async Task CloseDayIsSentAgainAfterTheTerminalAsksForLogin()
+        {
+            Environment.SetEnvironmentVariable("UCS_MS_LOGOUT", "1");
+            var result = await new UcsService().CloseDay();
+            Environment.SetEnvironmentVariable("UCS_MS_LOGOUT", null);
+
+            Assert.True(result.Success);
+            Assert.StartsWith("\nDAY CLOSED\n", result.Result);
+            Assert.Contains("\"21100000000100\" -> 0 \"51", Journal);
+        }
+
+        [Fact]
         public async Task ShortReportReturnsTheTotals()
         {
             var result = await new UcsService().ShortReport();

@@ -234,6 +234,7 @@ namespace Ucs
                     // on.
                     _ucsApi.eftp_destroy(_pvSelf);
                     _ucsApi.Free();
+                    Directory.SetCurrentDirectory(_appWorkingDir);
                     var loginResult = await Login().ConfigureAwait(false);
                     if (!loginResult.Success)
                     {
@@ -470,7 +471,8 @@ namespace Ucs
                 }
             }
             // The day close request is sent with sub code "00" and no data.
-            var message = UcsMessage.CreateMessage(UcsOperationType.FinalizeDayTotalsRequest, _terminalId, "00", "");
+            var command = UcsMessage.CreateMessage(UcsOperationType.FinalizeDayTotalsRequest, _terminalId, "00", "");
+            var message = command;
             var timeout = 30;
             UcsMessage response = null;
             var check = "";
@@ -478,8 +480,8 @@ namespace Ucs
             _pvSelf = _ucsApi.eftp_create(@"micromgl.cfg");
             while ((await MakeRequest(message, timeout).ConfigureAwait(false)) is var result && result.Success)
             {
-                // Only the first request carries the command. Every later call sends an empty
-                // message to read the next reply.
+                // Only the first request carries the command, and the first after a new login.
+                // Every other call sends an empty message to read the next reply.
                 message = string.Empty;
                 response = UcsMessage.ParseMessage(result.Data);
                 if (response.OperationType.ToString() == UcsOperationType.PrintLine.ToString())
@@ -517,6 +519,7 @@ namespace Ucs
                     await Task.Delay(3000).ConfigureAwait(false);
                     _ucsApi.eftp_destroy(_pvSelf);
                     _ucsApi.Free();
+                    Directory.SetCurrentDirectory(_appWorkingDir);
                     var loginResult = await Login().ConfigureAwait(false);
                     if (!loginResult.Success)
                     {
@@ -525,6 +528,7 @@ namespace Ucs
                     }
                     _ucsApi.Load(@"C:\UCS\BIN");
                     _pvSelf = _ucsApi.eftp_create(@"micromgl.cfg");
+                    message = command;
                     continue;
                 }
 
@@ -575,7 +579,8 @@ namespace Ucs
             }
             // The short and full reports use the same GetReport request; the data "2" or "3"
             // selects which report is made.
-            var message = UcsMessage.CreateMessage(UcsOperationType.GetReport, _terminalId, "01", "2");
+            var command = UcsMessage.CreateMessage(UcsOperationType.GetReport, _terminalId, "01", "2");
+            var message = command;
             var timeout = 30;
             UcsMessage response = null;
             var check = "";
@@ -620,6 +625,7 @@ namespace Ucs
                     await Task.Delay(3000).ConfigureAwait(false);
                     _ucsApi.eftp_destroy(_pvSelf);
                     _ucsApi.Free();
+                    Directory.SetCurrentDirectory(_appWorkingDir);
                     var loginResult = await Login().ConfigureAwait(false);
                     if (!loginResult.Success)
                     {
@@ -628,6 +634,7 @@ namespace Ucs
                     }
                     _ucsApi.Load(@"C:\UCS\BIN");
                     _pvSelf = _ucsApi.eftp_create(@"micromgl.cfg");
+                    message = command;
                     continue;
                 }
 
@@ -675,7 +682,8 @@ namespace Ucs
                 }
             }
 
-            var message = UcsMessage.CreateMessage(UcsOperationType.GetReport, _terminalId, "01", "3");
+            var command = UcsMessage.CreateMessage(UcsOperationType.GetReport, _terminalId, "01", "3");
+            var message = command;
             var timeout = 30;
             UcsMessage response = null;
             var check = "";
@@ -720,6 +728,7 @@ namespace Ucs
                     await Task.Delay(3000).ConfigureAwait(false);
                     _ucsApi.eftp_destroy(_pvSelf);
                     _ucsApi.Free();
+                    Directory.SetCurrentDirectory(_appWorkingDir);
                     var loginResult = await Login().ConfigureAwait(false);
                     if (!loginResult.Success)
                     {
@@ -728,6 +737,7 @@ namespace Ucs
                     }
                     _ucsApi.Load(@"C:\UCS\BIN");
                     _pvSelf = _ucsApi.eftp_create(@"micromgl.cfg");
+                    message = command;
                     continue;
                 }
 
@@ -779,7 +789,8 @@ namespace Ucs
 
             // Eight zeros are put before the given check number. The number is not padded or
             // checked here, so the caller must give it in the form the terminal expects.
-            var message = UcsMessage.CreateMessage(UcsOperationType.GetTransactionDetails, _terminalId, "0C", "00000000" + checkNumber);
+            var command = UcsMessage.CreateMessage(UcsOperationType.GetTransactionDetails, _terminalId, "0C", "00000000" + checkNumber);
+            var message = command;
             var timeout = 30;
             UcsMessage response = null;
             var check = "";
@@ -824,6 +835,7 @@ namespace Ucs
                     await Task.Delay(3000).ConfigureAwait(false);
                     _ucsApi.eftp_destroy(_pvSelf);
                     _ucsApi.Free();
+                    Directory.SetCurrentDirectory(_appWorkingDir);
                     var loginResult = await Login().ConfigureAwait(false);
                     if (!loginResult.Success)
                     {
@@ -832,6 +844,7 @@ namespace Ucs
                     }
                     _ucsApi.Load(@"C:\UCS\BIN");
                     _pvSelf = _ucsApi.eftp_create(@"micromgl.cfg");
+                    message = command;
                     continue;
                 }
 
@@ -1005,6 +1018,7 @@ namespace Ucs
                     await Task.Delay(3000).ConfigureAwait(false);
                     _ucsApi.eftp_destroy(_pvSelf);
                     _ucsApi.Free();
+                    Directory.SetCurrentDirectory(_appWorkingDir);
                     var loginResult = await Login().ConfigureAwait(false);
                     if (!loginResult.Success)
                     {

@@ -6,12 +6,14 @@
  * Frames are the terminal's: class and code (2), terminal id (10), data length (2 hex), data.
  * A non-empty request starts an operation and gets the first answer; an empty one polls for the
  * next answer (result 1 when there is none). Login (30) answers 31 with the terminal id; any
- * other request before it answers 51. Sale (10) and credit (14) answer 50, then 60 and the
- * receipt lines 32 ('0' more follow, '1' last). A sale or credit of DECLINED_AMOUNT kopecks is
- * declined with response code 05. Reversal (1A) of a reference number of this day's sales works
- * like a sale, of any other answers 54. Close day (21), report (25, "2" short, "3" full) and
- * receipt copy (20, by the transaction number printed on the receipt) answer with receipt
- * lines. Each call is appended with its arguments and answer to the file named by STUB_JOURNAL.
+ * other request before it answers 51. With UCS_MS_LOGOUT set, the first login it gets is
+ * forgotten (once), so the request after it answers 51. Sale (10) and credit (14) answer 50,
+ * then 60 and the receipt lines 32 ('0' more follow, '1' last). A sale or credit of
+ * DECLINED_AMOUNT kopecks is declined with response code 05. Reversal (1A) of a reference number
+ * of this day's sales works like a sale, of any other answers 54. Close day (21), report (25,
+ * "2" short, "3" full) and receipt copy (20, by the transaction number printed on the receipt)
+ * answer with receipt lines. Each call is appended with its arguments and answer to the file
+ * named by STUB_JOURNAL.
  */
 #include <stdarg.h>
 #include <stdint.h>
@@ -35,7 +37,7 @@ struct transaction {
     int reversed;
 };
 
-static int logged_in;
+static int logged_in, login_forgotten;
 static intptr_t open_session, last_session;
 static char answers[MAX_ANSWERS][FRAME_SIZE];
 static int answer_count, answer_next;
@@ -144,7 +146,7 @@ static void start(const char *request)
     memcpy(code, request, 2);
     /* the login request carries no data, whatever length it names */
     if (strcmp(code, "30") == 0) {
-        logged_in = 1;
+        logged_in = getenv("UCS_MS_LOGOUT") == NULL || login_forgotten++ > 0;
         answer("31", "");
     } else if (strlen(request) < 14 || sscanf(request + 12, "%2x", &length) != 1 || strlen(data) != length) {
         answer("5X", "WRONG LENGTH");
