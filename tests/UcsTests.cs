@@ -102,7 +102,8 @@ namespace Tests
             var sale = await new UcsService().Payment(2000, Printer(true));
             var rrn = sale.Result.Rrn;
 
-            var reversal = await new UcsService().Refund(2000, Printer(true), rrn, 2000);
+            // No refund amount given refunds the whole sale.
+            var reversal = await new UcsService().Refund(2000, Printer(true), rrn);
             Assert.True(reversal.Success);
             Assert.Contains("REVERSAL 20.00 RUB", _slips[1]);
             Assert.Contains("\"1A100000000118" + rrn + "000000002000\" -> 0 \"50", Journal);

@@ -893,6 +893,9 @@ namespace Ucs
                 form.ShowDialog();
             }).Start();
             new Thread(new ThreadStart(() => form.SetButtonEnabled(UcsForm.UcsFormButton.Cancel, false))).Start();
+            // A refund amount of zero, the default, refunds the whole sale.
+            if (moneyForRefund == 0)
+                moneyForRefund = allMoney;
             // With 10000 paid and 3000 refunded, 7000 remains. This remainder is sent only when it
             // is positive.
             var moneyAfterRefund = allMoney - moneyForRefund;
