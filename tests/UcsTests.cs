@@ -66,7 +66,8 @@ namespace Tests
         [Fact]
         public async Task PaymentLogsInPaysAndOffersToPrintTheSlipAgain()
         {
-            var result = await new UcsService().Payment(1550, Printer(false, true));
+            var service = new UcsService();
+            var result = await service.Payment(1550, Printer(false, true));
 
             Assert.True(result.Success);
             Assert.Matches("^[0-9]{12}$", result.Result.Rrn);
@@ -76,13 +77,18 @@ namespace Tests
             Assert.Contains("\"30000000000001\" -> 0 \"311000000001", Journal);
             Assert.Contains("\"1010000000010C000000001550\" -> 0 \"50", Journal);
 
-            // The dialog stays open asking whether to print again; Yes prints and closes it.
+            // The dialog stays open asking whether to print again; Yes, pressed while the next
+            // payment talks to the terminal, prints and closes it and leaves that payment alone.
             var form = Application.OpenForms.OfType<UcsForm>().Single();
             Wait(() => Text(form, "UcsFormLabel") == UcsResource.error_while_printing_check);
             Assert.Equal(UcsResource.operation_completed_successfully, Text(form, "UcsTitleLabel"));
-            form.Invoke(new Action(() => ((Button)form.Controls.Find("UcsFormYesButton", false).Single()).PerformClick()));
+            var next = service.Payment(2000, Printer(true));
+            Wait(() => Journal.Contains("\"1010000000010C000000002000\" -> 0 \"50"));
+            // Mono's ShowDialog disables every open window, Windows only those of its own thread.
+            form.Invoke(new Action(() => { form.Enabled = true; ((Button)form.Controls.Find("UcsFormYesButton", false).Single()).PerformClick(); }));
+            Assert.True((await next).Success);
             Wait(() => !Application.OpenForms.OfType<UcsForm>().Any());
-            Assert.Equal(2, _slips.Count);
+            Assert.Equal(3, _slips.Count);
             Assert.Equal(_slips[0], _slips[1]);
         }
 

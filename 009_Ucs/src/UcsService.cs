@@ -285,6 +285,9 @@ namespace Ucs
                     form.SetButtonVisible(UcsForm.UcsFormButton.No, true);
                     ShowTitleOnForm(form, UcsResource.operation_completed_successfully);
                     ShowMessageOnForm(form, UcsResource.error_while_printing_check);
+                    // The handlers keep to this operation's handle, not the shared one, which an
+                    // operation started since may be using.
+                    var handle = _pvSelf;
                     // The retry handler prints the same receipt again. On failure it enables Yes
                     // and No again, and on success it closes the form.
                     form.YesButtonClicked += async (sender, args) =>
@@ -319,15 +322,15 @@ namespace Ucs
                         else
                         {
                             CloseForm(form);
-                            Destroy();
+                            _ucsApi.eftp_destroy(handle);
                         }
                     };
                     form.NoButtonClicked += (sender, args) =>
                     {
                         CloseForm(form);
                     };
-                    // The session is freed before returning, and the retry handlers only print, so
-                    // the terminal is not needed for them.
+                    // The session is freed before returning, and the retry handlers only print and
+                    // destroy this operation's handle again, so the terminal is not needed for them.
                     Destroy();
                     return GetUcsResult(true, response?.Data, new PaymentResult { Rrn = rrn, PrintCheckResult = printCheckResult });
                 }
@@ -363,6 +366,7 @@ namespace Ucs
                     form.SetButtonVisible(UcsForm.UcsFormButton.Yes, true);
                     form.SetButtonVisible(UcsForm.UcsFormButton.No, true);
                     ShowMessageOnForm(form, UcsResource.error_while_printing_check);
+                    var handle = _pvSelf;
                     form.YesButtonClicked += async (sender, args) =>
                     {
                         new Thread(new ThreadStart(() =>
@@ -395,13 +399,13 @@ namespace Ucs
                         else
                         {
                             CloseForm(form);
-                            Destroy();
+                            _ucsApi.eftp_destroy(handle);
                         }
                     };
                     form.NoButtonClicked += (sender, args) =>
                     {
                         CloseForm(form);
-                        Destroy();
+                        _ucsApi.eftp_destroy(handle);
                     };
                     Destroy();
                     return GetUcsResult(false, response?.Data, new PaymentResult { Rrn = rrn, PrintCheckResult = printCheckResult });
@@ -1066,6 +1070,7 @@ namespace Ucs
                     form.SetButtonVisible(UcsForm.UcsFormButton.No, true);
                     ShowTitleOnForm(form, UcsResource.operation_completed_successfully);
                     ShowMessageOnForm(form, UcsResource.error_while_printing_check);
+                    var handle = _pvSelf;
                     form.YesButtonClicked += async (sender, args) =>
                     {
                         new Thread(() => form.SetButtonEnabled(UcsForm.UcsFormButton.Yes, false)).Start();
@@ -1095,7 +1100,7 @@ namespace Ucs
                         else
                         {
                             CloseForm(form);
-                            Destroy();
+                            _ucsApi.eftp_destroy(handle);
                         }
                     };
                     form.NoButtonClicked += (sender, args) =>
@@ -1133,6 +1138,7 @@ namespace Ucs
                     form.SetButtonVisible(UcsForm.UcsFormButton.Yes, true);
                     form.SetButtonVisible(UcsForm.UcsFormButton.No, true);
                     ShowMessageOnForm(form, UcsResource.error_while_printing_check);
+                    var handle = _pvSelf;
                     form.YesButtonClicked += async (sender, args) =>
                     {
                         new Thread(() => form.SetButtonEnabled(UcsForm.UcsFormButton.Yes, false)).Start();
@@ -1162,15 +1168,15 @@ namespace Ucs
                         else
                         {
                             CloseForm(form);
-                            Destroy();
+                            _ucsApi.eftp_destroy(handle);
                         }
                     };
                     form.NoButtonClicked += (sender, args) =>
                     {
                         CloseForm(form);
-                        // Here No also frees the session. Destroy has already run before the
-                        // return below, so it runs twice on this path.
-                        Destroy();
+                        // Here No also destroys this operation's handle. Destroy has already run
+                        // before the return below, so the handle is destroyed twice on this path.
+                        _ucsApi.eftp_destroy(handle);
                     };
                     Destroy();
                     return GetUcsResult(false, response?.Data, new PaymentResult { Rrn = rrn, PrintCheckResult = printCheckResult });
