@@ -1251,7 +1251,8 @@ namespace Ucs
             // task has finished.
             var task = Task.Factory.StartNew(() => _ucsApi.eftp_do(_pvSelf, message, ref result), token);
             // The timeout is in seconds, so 30 waits 30000 ms. If the delay wins, the eftp_do call
-            // is not stopped, and result may still be empty or only partly filled.
+            // is not stopped: the timeout is returned only once it has ended, since the caller
+            // then destroys the handle and frees the library it runs on.
             if (await Task.WhenAny(task, Task.Delay(timeout * 1000, token)).ConfigureAwait(false) == task)
             {
                 // Only a native return code of "0" counts as success; any other code is reported
@@ -1264,6 +1265,7 @@ namespace Ucs
             {
                 tokenSource.Cancel();
             }
+            await Task.WhenAny(task).ConfigureAwait(false);
             return new UcsResult { Success = false, Data = result, ErrorCode = UcsError.Timeout };
         }
 
@@ -1294,6 +1296,8 @@ namespace Ucs
             {
                 tokenSource.Cancel();
             }
+            // As in MakeRequest, the timeout is returned only once the native call has ended.
+            await Task.WhenAny(task).ConfigureAwait(false);
             return new UcsResult<PaymentResult> { Success = false, Data = result, ErrorCode = UcsError.Timeout };
         }
 
@@ -1342,9 +1346,9 @@ namespace Ucs
             _ucsApi.Load(@"C:\UCS\BIN");
             _pvSelf = _ucsApi.eftp_create(@"micromgl.cfg");
             var task = Task.Factory.StartNew(() => _ucsApi.eftp_do(_pvSelf, loginMessage, ref result), token);
-            // The login exchange is given ten seconds. On timeout the native call keeps running on
-            // its worker thread while the handle is destroyed under it; the token only stops the
-            // delay and a task that has not started.
+            // The login exchange is given ten seconds. On timeout the native call is not stopped
+            // (the token only stops the delay and a task that has not started), so the handle is
+            // destroyed and the library freed only after it has ended.
             if (await Task.WhenAny(task, Task.Delay(10000, token)).ConfigureAwait(false) == task)
             {
 
@@ -1370,6 +1374,7 @@ namespace Ucs
             {
                 tokenSource.Cancel();
             }
+            await Task.WhenAny(task).ConfigureAwait(false);
             _ucsApi.eftp_destroy(_pvSelf);
             _ucsApi.Free();
             Directory.SetCurrentDirectory(_appWorkingDir);
