@@ -115,7 +115,8 @@ namespace Ucs
             new Thread(new ThreadStart(() =>
                 {
                     Application.EnableVisualStyles();
-                    form.ShowDialog();
+                    using (form)
+                        form.ShowDialog();
                 })).Start();
             ShowMessageOnForm(form, UcsResource.starting_payment);
 
@@ -461,7 +462,8 @@ namespace Ucs
             new Thread(() =>
             {
                 Application.EnableVisualStyles();
-                form.ShowDialog();
+                using (form)
+                    form.ShowDialog();
             }).Start();
             ShowMessageOnForm(form, UcsResource.result_checking);
             if (string.IsNullOrWhiteSpace(_pvSelf) || string.IsNullOrWhiteSpace(_terminalId))
@@ -568,7 +570,8 @@ namespace Ucs
             new Thread(() =>
             {
                 Application.EnableVisualStyles();
-                form.ShowDialog();
+                using (form)
+                    form.ShowDialog();
             }).Start();
             ShowMessageOnForm(form, UcsResource.short_report);
             if (string.IsNullOrWhiteSpace(_pvSelf) || string.IsNullOrWhiteSpace(_terminalId))
@@ -672,7 +675,8 @@ namespace Ucs
             new Thread(() =>
             {
                 Application.EnableVisualStyles();
-                form.ShowDialog();
+                using (form)
+                    form.ShowDialog();
             }).Start();
             ShowMessageOnForm(form, UcsResource.full_report);
             if (string.IsNullOrWhiteSpace(_pvSelf) || string.IsNullOrWhiteSpace(_terminalId))
@@ -777,7 +781,8 @@ namespace Ucs
             new Thread(() =>
             {
                 Application.EnableVisualStyles();
-                form.ShowDialog();
+                using (form)
+                    form.ShowDialog();
             }).Start();
             ShowMessageOnForm(form, UcsResource.check_copy);
             if (string.IsNullOrWhiteSpace(_pvSelf) || string.IsNullOrWhiteSpace(_terminalId))
@@ -894,7 +899,8 @@ namespace Ucs
             new Thread(() =>
             {
                 Application.EnableVisualStyles();
-                form.ShowDialog();
+                using (form)
+                    form.ShowDialog();
             }).Start();
             new Thread(new ThreadStart(() => form.SetButtonEnabled(UcsForm.UcsFormButton.Cancel, false))).Start();
             // A refund amount of zero, the default, refunds the whole sale.
@@ -1205,6 +1211,8 @@ namespace Ucs
                     var configuration = File.ReadAllText(@"C:\UCS\micromgl.cfg");
                     var indexOfCom = configuration.IndexOf("COM");
                     var substringIndexOfCom = configuration.Substring(indexOfCom).IndexOf(":");
+                    if (substringIndexOfCom < 0)
+                        return new UcsResult { Success = false, Data = string.Empty, ErrorCode = UcsError.UnknownError };
                     configuration = configuration.Substring(0, indexOfCom) + $"COM{comPort}" +
                                     configuration.Substring(indexOfCom + substringIndexOfCom);
                     File.WriteAllText(@"C:\UCS\micromgl.cfg", configuration);
