@@ -115,7 +115,8 @@ namespace Ucs
             new Thread(new ThreadStart(() =>
                 {
                     Application.EnableVisualStyles();
-                    form.ShowDialog();
+                    using (form)
+                        form.ShowDialog();
                 })).Start();
             ShowMessageOnForm(form, UcsResource.starting_payment);
 
@@ -234,6 +235,7 @@ namespace Ucs
                     // on.
                     _ucsApi.eftp_destroy(_pvSelf);
                     _ucsApi.Free();
+                    Directory.SetCurrentDirectory(_appWorkingDir);
                     var loginResult = await Login().ConfigureAwait(false);
                     if (!loginResult.Success)
                     {
@@ -284,6 +286,9 @@ namespace Ucs
                     form.SetButtonVisible(UcsForm.UcsFormButton.No, true);
                     ShowTitleOnForm(form, UcsResource.operation_completed_successfully);
                     ShowMessageOnForm(form, UcsResource.error_while_printing_check);
+                    // The handlers keep to this operation's handle, not the shared one, which an
+                    // operation started since may be using.
+                    var handle = _pvSelf;
                     // The retry handler prints the same receipt again. On failure it enables Yes
                     // and No again, and on success it closes the form.
                     form.YesButtonClicked += async (sender, args) =>
@@ -318,15 +323,15 @@ namespace Ucs
                         else
                         {
                             CloseForm(form);
-                            Destroy();
+                            _ucsApi.eftp_destroy(handle);
                         }
                     };
                     form.NoButtonClicked += (sender, args) =>
                     {
                         CloseForm(form);
                     };
-                    // The session is freed before returning, and the retry handlers only print, so
-                    // the terminal is not needed for them.
+                    // The session is freed before returning, and the retry handlers only print and
+                    // destroy this operation's handle again, so the terminal is not needed for them.
                     Destroy();
                     return GetUcsResult(true, response?.Data, new PaymentResult { Rrn = rrn, PrintCheckResult = printCheckResult });
                 }
@@ -362,6 +367,7 @@ namespace Ucs
                     form.SetButtonVisible(UcsForm.UcsFormButton.Yes, true);
                     form.SetButtonVisible(UcsForm.UcsFormButton.No, true);
                     ShowMessageOnForm(form, UcsResource.error_while_printing_check);
+                    var handle = _pvSelf;
                     form.YesButtonClicked += async (sender, args) =>
                     {
                         new Thread(new ThreadStart(() =>
@@ -394,13 +400,13 @@ namespace Ucs
                         else
                         {
                             CloseForm(form);
-                            Destroy();
+                            _ucsApi.eftp_destroy(handle);
                         }
                     };
                     form.NoButtonClicked += (sender, args) =>
                     {
                         CloseForm(form);
-                        Destroy();
+                        _ucsApi.eftp_destroy(handle);
                     };
                     Destroy();
                     return GetUcsResult(false, response?.Data, new PaymentResult { Rrn = rrn, PrintCheckResult = printCheckResult });
@@ -456,7 +462,8 @@ namespace Ucs
             new Thread(() =>
             {
                 Application.EnableVisualStyles();
-                form.ShowDialog();
+                using (form)
+                    form.ShowDialog();
             }).Start();
             ShowMessageOnForm(form, UcsResource.result_checking);
             if (string.IsNullOrWhiteSpace(_pvSelf) || string.IsNullOrWhiteSpace(_terminalId))
@@ -470,7 +477,8 @@ namespace Ucs
                 }
             }
             // The day close request is sent with sub code "00" and no data.
-            var message = UcsMessage.CreateMessage(UcsOperationType.FinalizeDayTotalsRequest, _terminalId, "00", "");
+            var command = UcsMessage.CreateMessage(UcsOperationType.FinalizeDayTotalsRequest, _terminalId, "00", "");
+            var message = command;
             var timeout = 30;
             UcsMessage response = null;
             var check = "";
@@ -478,8 +486,8 @@ namespace Ucs
             _pvSelf = _ucsApi.eftp_create(@"micromgl.cfg");
             while ((await MakeRequest(message, timeout).ConfigureAwait(false)) is var result && result.Success)
             {
-                // Only the first request carries the command. Every later call sends an empty
-                // message to read the next reply.
+                // Only the first request carries the command, and the first after a new login.
+                // Every other call sends an empty message to read the next reply.
                 message = string.Empty;
                 response = UcsMessage.ParseMessage(result.Data);
                 if (response.OperationType.ToString() == UcsOperationType.PrintLine.ToString())
@@ -517,6 +525,7 @@ namespace Ucs
                     await Task.Delay(3000).ConfigureAwait(false);
                     _ucsApi.eftp_destroy(_pvSelf);
                     _ucsApi.Free();
+                    Directory.SetCurrentDirectory(_appWorkingDir);
                     var loginResult = await Login().ConfigureAwait(false);
                     if (!loginResult.Success)
                     {
@@ -525,6 +534,7 @@ namespace Ucs
                     }
                     _ucsApi.Load(@"C:\UCS\BIN");
                     _pvSelf = _ucsApi.eftp_create(@"micromgl.cfg");
+                    message = command;
                     continue;
                 }
 
@@ -560,7 +570,8 @@ namespace Ucs
             new Thread(() =>
             {
                 Application.EnableVisualStyles();
-                form.ShowDialog();
+                using (form)
+                    form.ShowDialog();
             }).Start();
             ShowMessageOnForm(form, UcsResource.short_report);
             if (string.IsNullOrWhiteSpace(_pvSelf) || string.IsNullOrWhiteSpace(_terminalId))
@@ -575,7 +586,8 @@ namespace Ucs
             }
             // The short and full reports use the same GetReport request; the data "2" or "3"
             // selects which report is made.
-            var message = UcsMessage.CreateMessage(UcsOperationType.GetReport, _terminalId, "01", "2");
+            var command = UcsMessage.CreateMessage(UcsOperationType.GetReport, _terminalId, "01", "2");
+            var message = command;
             var timeout = 30;
             UcsMessage response = null;
             var check = "";
@@ -620,6 +632,7 @@ namespace Ucs
                     await Task.Delay(3000).ConfigureAwait(false);
                     _ucsApi.eftp_destroy(_pvSelf);
                     _ucsApi.Free();
+                    Directory.SetCurrentDirectory(_appWorkingDir);
                     var loginResult = await Login().ConfigureAwait(false);
                     if (!loginResult.Success)
                     {
@@ -628,6 +641,7 @@ namespace Ucs
                     }
                     _ucsApi.Load(@"C:\UCS\BIN");
                     _pvSelf = _ucsApi.eftp_create(@"micromgl.cfg");
+                    message = command;
                     continue;
                 }
 
@@ -661,7 +675,8 @@ namespace Ucs
             new Thread(() =>
             {
                 Application.EnableVisualStyles();
-                form.ShowDialog();
+                using (form)
+                    form.ShowDialog();
             }).Start();
             ShowMessageOnForm(form, UcsResource.full_report);
             if (string.IsNullOrWhiteSpace(_pvSelf) || string.IsNullOrWhiteSpace(_terminalId))
@@ -675,7 +690,8 @@ namespace Ucs
                 }
             }
 
-            var message = UcsMessage.CreateMessage(UcsOperationType.GetReport, _terminalId, "01", "3");
+            var command = UcsMessage.CreateMessage(UcsOperationType.GetReport, _terminalId, "01", "3");
+            var message = command;
             var timeout = 30;
             UcsMessage response = null;
             var check = "";
@@ -720,6 +736,7 @@ namespace Ucs
                     await Task.Delay(3000).ConfigureAwait(false);
                     _ucsApi.eftp_destroy(_pvSelf);
                     _ucsApi.Free();
+                    Directory.SetCurrentDirectory(_appWorkingDir);
                     var loginResult = await Login().ConfigureAwait(false);
                     if (!loginResult.Success)
                     {
@@ -728,6 +745,7 @@ namespace Ucs
                     }
                     _ucsApi.Load(@"C:\UCS\BIN");
                     _pvSelf = _ucsApi.eftp_create(@"micromgl.cfg");
+                    message = command;
                     continue;
                 }
 
@@ -763,7 +781,8 @@ namespace Ucs
             new Thread(() =>
             {
                 Application.EnableVisualStyles();
-                form.ShowDialog();
+                using (form)
+                    form.ShowDialog();
             }).Start();
             ShowMessageOnForm(form, UcsResource.check_copy);
             if (string.IsNullOrWhiteSpace(_pvSelf) || string.IsNullOrWhiteSpace(_terminalId))
@@ -779,7 +798,8 @@ namespace Ucs
 
             // Eight zeros are put before the given check number. The number is not padded or
             // checked here, so the caller must give it in the form the terminal expects.
-            var message = UcsMessage.CreateMessage(UcsOperationType.GetTransactionDetails, _terminalId, "0C", "00000000" + checkNumber);
+            var command = UcsMessage.CreateMessage(UcsOperationType.GetTransactionDetails, _terminalId, "0C", "00000000" + checkNumber);
+            var message = command;
             var timeout = 30;
             UcsMessage response = null;
             var check = "";
@@ -824,6 +844,7 @@ namespace Ucs
                     await Task.Delay(3000).ConfigureAwait(false);
                     _ucsApi.eftp_destroy(_pvSelf);
                     _ucsApi.Free();
+                    Directory.SetCurrentDirectory(_appWorkingDir);
                     var loginResult = await Login().ConfigureAwait(false);
                     if (!loginResult.Success)
                     {
@@ -832,6 +853,7 @@ namespace Ucs
                     }
                     _ucsApi.Load(@"C:\UCS\BIN");
                     _pvSelf = _ucsApi.eftp_create(@"micromgl.cfg");
+                    message = command;
                     continue;
                 }
 
@@ -877,9 +899,13 @@ namespace Ucs
             new Thread(() =>
             {
                 Application.EnableVisualStyles();
-                form.ShowDialog();
+                using (form)
+                    form.ShowDialog();
             }).Start();
             new Thread(new ThreadStart(() => form.SetButtonEnabled(UcsForm.UcsFormButton.Cancel, false))).Start();
+            // A refund amount of zero, the default, refunds the whole sale.
+            if (moneyForRefund == 0)
+                moneyForRefund = allMoney;
             // With 10000 paid and 3000 refunded, 7000 remains. This remainder is sent only when it
             // is positive.
             var moneyAfterRefund = allMoney - moneyForRefund;
@@ -1005,6 +1031,7 @@ namespace Ucs
                     await Task.Delay(3000).ConfigureAwait(false);
                     _ucsApi.eftp_destroy(_pvSelf);
                     _ucsApi.Free();
+                    Directory.SetCurrentDirectory(_appWorkingDir);
                     var loginResult = await Login().ConfigureAwait(false);
                     if (!loginResult.Success)
                     {
@@ -1049,6 +1076,7 @@ namespace Ucs
                     form.SetButtonVisible(UcsForm.UcsFormButton.No, true);
                     ShowTitleOnForm(form, UcsResource.operation_completed_successfully);
                     ShowMessageOnForm(form, UcsResource.error_while_printing_check);
+                    var handle = _pvSelf;
                     form.YesButtonClicked += async (sender, args) =>
                     {
                         new Thread(() => form.SetButtonEnabled(UcsForm.UcsFormButton.Yes, false)).Start();
@@ -1078,7 +1106,7 @@ namespace Ucs
                         else
                         {
                             CloseForm(form);
-                            Destroy();
+                            _ucsApi.eftp_destroy(handle);
                         }
                     };
                     form.NoButtonClicked += (sender, args) =>
@@ -1116,6 +1144,7 @@ namespace Ucs
                     form.SetButtonVisible(UcsForm.UcsFormButton.Yes, true);
                     form.SetButtonVisible(UcsForm.UcsFormButton.No, true);
                     ShowMessageOnForm(form, UcsResource.error_while_printing_check);
+                    var handle = _pvSelf;
                     form.YesButtonClicked += async (sender, args) =>
                     {
                         new Thread(() => form.SetButtonEnabled(UcsForm.UcsFormButton.Yes, false)).Start();
@@ -1145,15 +1174,15 @@ namespace Ucs
                         else
                         {
                             CloseForm(form);
-                            Destroy();
+                            _ucsApi.eftp_destroy(handle);
                         }
                     };
                     form.NoButtonClicked += (sender, args) =>
                     {
                         CloseForm(form);
-                        // Here No also frees the session. Destroy has already run before the
-                        // return below, so it runs twice on this path.
-                        Destroy();
+                        // Here No also destroys this operation's handle. Destroy has already run
+                        // before the return below, so the handle is destroyed twice on this path.
+                        _ucsApi.eftp_destroy(handle);
                     };
                     Destroy();
                     return GetUcsResult(false, response?.Data, new PaymentResult { Rrn = rrn, PrintCheckResult = printCheckResult });
@@ -1182,6 +1211,8 @@ namespace Ucs
                     var configuration = File.ReadAllText(@"C:\UCS\micromgl.cfg");
                     var indexOfCom = configuration.IndexOf("COM");
                     var substringIndexOfCom = configuration.Substring(indexOfCom).IndexOf(":");
+                    if (substringIndexOfCom < 0)
+                        return new UcsResult { Success = false, Data = string.Empty, ErrorCode = UcsError.UnknownError };
                     configuration = configuration.Substring(0, indexOfCom) + $"COM{comPort}" +
                                     configuration.Substring(indexOfCom + substringIndexOfCom);
                     File.WriteAllText(@"C:\UCS\micromgl.cfg", configuration);
@@ -1228,7 +1259,8 @@ namespace Ucs
             // task has finished.
             var task = Task.Factory.StartNew(() => _ucsApi.eftp_do(_pvSelf, message, ref result), token);
             // The timeout is in seconds, so 30 waits 30000 ms. If the delay wins, the eftp_do call
-            // is not stopped, and result may still be empty or only partly filled.
+            // is not stopped: the timeout is returned only once it has ended, since the caller
+            // then destroys the handle and frees the library it runs on.
             if (await Task.WhenAny(task, Task.Delay(timeout * 1000, token)).ConfigureAwait(false) == task)
             {
                 // Only a native return code of "0" counts as success; any other code is reported
@@ -1241,6 +1273,7 @@ namespace Ucs
             {
                 tokenSource.Cancel();
             }
+            await Task.WhenAny(task).ConfigureAwait(false);
             return new UcsResult { Success = false, Data = result, ErrorCode = UcsError.Timeout };
         }
 
@@ -1271,6 +1304,8 @@ namespace Ucs
             {
                 tokenSource.Cancel();
             }
+            // As in MakeRequest, the timeout is returned only once the native call has ended.
+            await Task.WhenAny(task).ConfigureAwait(false);
             return new UcsResult<PaymentResult> { Success = false, Data = result, ErrorCode = UcsError.Timeout };
         }
 
@@ -1319,9 +1354,9 @@ namespace Ucs
             _ucsApi.Load(@"C:\UCS\BIN");
             _pvSelf = _ucsApi.eftp_create(@"micromgl.cfg");
             var task = Task.Factory.StartNew(() => _ucsApi.eftp_do(_pvSelf, loginMessage, ref result), token);
-            // The login exchange is given ten seconds. On timeout the native call keeps running on
-            // its worker thread while the handle is destroyed under it; the token only stops the
-            // delay and a task that has not started.
+            // The login exchange is given ten seconds. On timeout the native call is not stopped
+            // (the token only stops the delay and a task that has not started), so the handle is
+            // destroyed and the library freed only after it has ended.
             if (await Task.WhenAny(task, Task.Delay(10000, token)).ConfigureAwait(false) == task)
             {
 
@@ -1347,6 +1382,7 @@ namespace Ucs
             {
                 tokenSource.Cancel();
             }
+            await Task.WhenAny(task).ConfigureAwait(false);
             _ucsApi.eftp_destroy(_pvSelf);
             _ucsApi.Free();
             Directory.SetCurrentDirectory(_appWorkingDir);
