@@ -233,9 +233,7 @@ namespace Ucs
                     // The handle is destroyed before login because Login makes and frees its own
                     // handle. A new one is created after a successful login so the loop can carry
                     // on.
-                    _ucsApi.eftp_destroy(_pvSelf);
-                    _ucsApi.Free();
-                    Directory.SetCurrentDirectory(_appWorkingDir);
+                    Destroy();
                     var loginResult = await Login().ConfigureAwait(false);
                     if (!loginResult.Success)
                     {
@@ -523,9 +521,7 @@ namespace Ucs
                 {
                     ShowMessageOnForm(form, UcsResource.please_wait);
                     await Task.Delay(3000).ConfigureAwait(false);
-                    _ucsApi.eftp_destroy(_pvSelf);
-                    _ucsApi.Free();
-                    Directory.SetCurrentDirectory(_appWorkingDir);
+                    Destroy();
                     var loginResult = await Login().ConfigureAwait(false);
                     if (!loginResult.Success)
                     {
@@ -630,9 +626,7 @@ namespace Ucs
                 {
                     ShowMessageOnForm(form, UcsResource.please_wait);
                     await Task.Delay(3000).ConfigureAwait(false);
-                    _ucsApi.eftp_destroy(_pvSelf);
-                    _ucsApi.Free();
-                    Directory.SetCurrentDirectory(_appWorkingDir);
+                    Destroy();
                     var loginResult = await Login().ConfigureAwait(false);
                     if (!loginResult.Success)
                     {
@@ -734,9 +728,7 @@ namespace Ucs
                 {
                     ShowMessageOnForm(form, UcsResource.please_wait);
                     await Task.Delay(3000).ConfigureAwait(false);
-                    _ucsApi.eftp_destroy(_pvSelf);
-                    _ucsApi.Free();
-                    Directory.SetCurrentDirectory(_appWorkingDir);
+                    Destroy();
                     var loginResult = await Login().ConfigureAwait(false);
                     if (!loginResult.Success)
                     {
@@ -842,9 +834,7 @@ namespace Ucs
                 {
                     ShowMessageOnForm(form, UcsResource.please_wait);
                     await Task.Delay(3000).ConfigureAwait(false);
-                    _ucsApi.eftp_destroy(_pvSelf);
-                    _ucsApi.Free();
-                    Directory.SetCurrentDirectory(_appWorkingDir);
+                    Destroy();
                     var loginResult = await Login().ConfigureAwait(false);
                     if (!loginResult.Success)
                     {
@@ -1029,9 +1019,7 @@ namespace Ucs
                 {
                     ShowMessageOnForm(form, UcsResource.please_wait);
                     await Task.Delay(3000).ConfigureAwait(false);
-                    _ucsApi.eftp_destroy(_pvSelf);
-                    _ucsApi.Free();
-                    Directory.SetCurrentDirectory(_appWorkingDir);
+                    Destroy();
                     var loginResult = await Login().ConfigureAwait(false);
                     if (!loginResult.Success)
                     {
