@@ -1,4 +1,4 @@
-namespace Fiscal.Briririx
+namespace Fiscal.Shtrih
 {
     public interface IShtrihFiscalService : ILocalFiscalService
     {

@@ -1,12 +1,12 @@
 using Fiscal.Data;
-using Fiscal.Briririx.Data;
-using Fiscal.Briririx.PlatformDepended;
+using Fiscal.Shtrih.Data;
+using Fiscal.Shtrih.PlatformDepended;
 using Newtonsoft.Json;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
 
-namespace Fiscal.Briririx
+namespace Fiscal.Shtrih
 {
     /// <summary>
     /// Сервис подготовки фискальных чеков к печати на ККМ семейства Штрих.

@@ -1,6 +1,6 @@
-using Fiscal.Briririx.PlatformDepended;
+using Fiscal.Shtrih.PlatformDepended;
 
-namespace Fiscal.Briririx.Windows.PlatformDepended
+namespace Fiscal.Shtrih.Windows.PlatformDepended
 {
     /// <summary>
     /// Wraps a cash register read from the device behind the platform-neutral interface; every

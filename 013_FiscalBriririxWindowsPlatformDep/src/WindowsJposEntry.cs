@@ -1,6 +1,6 @@
-using Fiscal.Briririx.PlatformDepended;
+using Fiscal.Shtrih.PlatformDepended;
 
-namespace Fiscal.Briririx.Windows.PlatformDepended
+namespace Fiscal.Shtrih.Windows.PlatformDepended
 {
     /// <summary>
     /// Adapts a JavaPOS configuration entry; callers get the underlying object through

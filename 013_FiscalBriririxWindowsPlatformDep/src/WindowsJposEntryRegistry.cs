@@ -1,8 +1,8 @@
-using Fiscal.Briririx.PlatformDepended;
+using Fiscal.Shtrih.PlatformDepended;
 
 // ReSharper disable InconsistentNaming
 
-namespace Fiscal.Briririx.Windows.PlatformDepended
+namespace Fiscal.Shtrih.Windows.PlatformDepended
 {
     /// <summary>
     /// Adapts the JavaPOS entry registry; entries passed in must be platform wrappers, since each

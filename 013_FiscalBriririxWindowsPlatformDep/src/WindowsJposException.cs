@@ -1,7 +1,7 @@
-using Fiscal.Briririx.Data;
-using Fiscal.Briririx.PlatformDepended;
+using Fiscal.Shtrih.Data;
+using Fiscal.Shtrih.PlatformDepended;
 
-namespace Fiscal.Briririx.Windows.PlatformDepended
+namespace Fiscal.Shtrih.Windows.PlatformDepended
 {
     /// <summary>
     /// Turns a JavaPOS exception into the platform-neutral one, so callers never have to reference

@@ -2,11 +2,11 @@ using System;
 using com.shtrih.fiscalprinter;
 using com.shtrih.fiscalprinter.command;
 using Newtonsoft.Json;
-using Fiscal.Briririx.Data;
-using Fiscal.Briririx.PlatformDepended;
+using Fiscal.Shtrih.Data;
+using Fiscal.Shtrih.PlatformDepended;
 using jpos.loader;
 
-namespace Fiscal.Briririx.Windows.PlatformDepended
+namespace Fiscal.Shtrih.Windows.PlatformDepended
 {
     /// <summary>
     /// Exposes the device driver through IShtrihFiscalPrinter; every call goes through Run so
@@ -216,7 +216,7 @@ namespace Fiscal.Briririx.Windows.PlatformDepended
         /// The font enum value is passed as the driver's font number, so both must use the same
         /// numbering.
         /// </summary>
-        public void PrintText(string text, Fiscal.Briririx.Data.FontNumber font)
+        public void PrintText(string text, Fiscal.Shtrih.Data.FontNumber font)
         {
             Run(() => _printer.printText(text, new com.shtrih.fiscalprinter.FontNumber((int)font)));
         }
@@ -295,7 +295,7 @@ namespace Fiscal.Briririx.Windows.PlatformDepended
         /// The shared enum is cast to int for the driver, so the two enums must keep the same
         /// numeric values.
         /// </summary>
-        public int GetTextLength(Fiscal.Briririx.Data.FontNumber fontNumber)
+        public int GetTextLength(Fiscal.Shtrih.Data.FontNumber fontNumber)
         {
             return Run(() => _printer.getTextLength((int)fontNumber));
         }

@@ -1,7 +1,7 @@
 using System;
-using Fiscal.Briririx.PlatformDepended;
+using Fiscal.Shtrih.PlatformDepended;
 
-namespace Fiscal.Briririx.Windows.PlatformDepended
+namespace Fiscal.Shtrih.Windows.PlatformDepended
 {
     /// <summary>
     /// Builds tag-length-value data for the fiscal storage; a null list is rejected at construction

@@ -3,7 +3,7 @@ using System.Threading.Tasks;
 using System.Diagnostics;
 using Fiscal;
 using Fiscal.Data;
-using Fiscal.Briririx;
+using Fiscal.Shtrih;
 using Fiscal.Modulkassa;
 using Fiscal.Lanvarel;
 using Fiscal.Atol10;

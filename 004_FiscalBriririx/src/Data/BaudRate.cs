@@ -1,4 +1,4 @@
-namespace Fiscal.Briririx.Data
+namespace Fiscal.Shtrih.Data
 {
     /// <summary>
     /// Member values equal the bit rate, so (int)Rate9600 is 9600.

@@ -1,4 +1,4 @@
-namespace Fiscal.Briririx.Data
+namespace Fiscal.Shtrih.Data
 {
     /// <summary>
     /// UnifiedPOS fiscal printer constants from many families in one enum; values repeat across

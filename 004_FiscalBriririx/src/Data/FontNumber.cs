@@ -1,4 +1,4 @@
-namespace Fiscal.Briririx.Data
+namespace Fiscal.Shtrih.Data
 {
     /// <summary>
     /// Value 5 is unassigned; casting 5 yields an unnamed FontNumber.

@@ -1,4 +1,4 @@
-namespace Fiscal.Briririx.Data
+namespace Fiscal.Shtrih.Data
 {
     /// <summary>
     /// Several prefix families share one enum, and JposPs* equals JposSuePower* (2001–2004), so
@@ -73,7 +73,7 @@ namespace Fiscal.Briririx.Data
         JposSueUfFailedDevUnrecoverable = 2202,
         JposSueUfProgress = 2100,
         /// <summary>
-        /// Device states as read from IBriririxFiscalPrinter.State.
+        /// Device states as read from IShtrihFiscalPrinter.State.
         /// </summary>
         JposSBusy = 3,
         JposSClosed = 1,

@@ -1,4 +1,4 @@
-namespace Fiscal.Briririx.Data
+namespace Fiscal.Shtrih.Data
 {
     /// <summary>
     /// Values match SmFptrConst PortTypeSerial, PortTypeBluetooth and PortTypeSocket (0–2).

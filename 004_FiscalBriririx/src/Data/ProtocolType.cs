@@ -1,4 +1,4 @@
-namespace Fiscal.Briririx.Data
+namespace Fiscal.Shtrih.Data
 {
     /// <summary>
     /// Values match SmFptrConst SmfptrProtocol1 and SmfptrProtocol2 (0 and 1).

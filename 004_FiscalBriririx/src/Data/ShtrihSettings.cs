@@ -1,4 +1,4 @@
-namespace Fiscal.Briririx.Data
+namespace Fiscal.Shtrih.Data
 {
     /// <summary>
     /// Defaults: Serial port, Protocol1, 115200 baud, baud search on, port search off.

@@ -1,4 +1,4 @@
-namespace Fiscal.Briririx.Data
+namespace Fiscal.Shtrih.Data
 {
     /// <summary>
     /// Many unrelated families share this enum and reuse values, e.g. PortTypeBluetooth and
@@ -77,7 +77,7 @@ namespace Fiscal.Briririx.Data
         SmfptrDioFsWriteCustomerPhone = 58,
         SmfptrDioFsWriteTag = 52,
         /// <summary>
-        /// Matches IBriririxFiscalPrinter.FsWriteTLV by name; 57 and 58 likewise match the customer
+        /// Matches IShtrihFiscalPrinter.FsWriteTLV by name; 57 and 58 likewise match the customer
         /// email and phone writers.
         /// </summary>
         SmfptrDioFsWriteTlv = 54,
@@ -158,7 +158,7 @@ namespace Fiscal.Briririx.Data
         SmfptrJrnReportDocNumber = 2,
         SmfptrJrnReportDocRange = 3,
         /// <summary>
-        /// Line types for IBriririxFiscalPrinter.PrintLine: Black 0, White 1.
+        /// Line types for IShtrihFiscalPrinter.PrintLine: Black 0, White 1.
         /// </summary>
         SmfptrLineTypeBlack = 0,
         SmfptrLineTypeWhite = 1,

@@ -1,4 +1,4 @@
-namespace Fiscal.Briririx.PlatformDepended
+namespace Fiscal.Shtrih.PlatformDepended
 {
     /// <summary>
     /// Property bag for one logical device; properties are addressed either as IJposEntryProp

@@ -1,4 +1,4 @@
-namespace Fiscal.Briririx.PlatformDepended
+namespace Fiscal.Shtrih.PlatformDepended
 {
     /// <summary>
     /// Entries are keyed by logical name; GetJposEntry and HasJposEntry look up by that string.

@@ -1,6 +1,6 @@
-namespace Fiscal.Briririx.PlatformDepended
+namespace Fiscal.Shtrih.PlatformDepended
 {
-    using Fiscal.Briririx.Data;
+    using Fiscal.Shtrih.Data;
 
     /// <summary>
     /// Follows UnifiedPOS order: Open, then Claim, then set DeviceEnabled before any printing.

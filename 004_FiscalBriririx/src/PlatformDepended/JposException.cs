@@ -1,4 +1,4 @@
-namespace Fiscal.Briririx.PlatformDepended
+namespace Fiscal.Shtrih.PlatformDepended
 {
     using System;
 
