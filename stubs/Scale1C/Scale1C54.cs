@@ -1,5 +1,5 @@
 // Stand-in for the 1C scale driver's COM class Scale1C54 (a Windows COM server that cannot be
-// had here). Compiled into 006's assembly as a linked file, since it implements 006's IScale1CC.
+// had here). Compiled into Scale1CConnector's assembly as a linked file, since it implements its IScale1CC.
 // The weight lying on the platform is the environment variable SCALE1C_WEIGHT (kilograms, point
 // as decimal separator), read at each ReadWeight as the driver reads the scale. Every call is
 // appended as one line to the file named by STUB_JOURNAL when that is set.
