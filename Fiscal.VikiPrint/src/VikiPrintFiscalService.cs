@@ -258,7 +258,7 @@ namespace Fiscal.VikiPrint
                     }
 
                     // Document type 2 is the one this class uses for sale receipts.
-                    var openCheckResult = OpenCheck(2, receipt.Cashier);
+                    var openCheckResult = OpenCheck((byte)VikiPrintData.VikiPrintDocumentType.DOC_TYPE_SALE, receipt.Cashier);
                     if (openCheckResult.Code != ResultCode.Ok)
                         return openCheckResult;
 
@@ -337,7 +337,7 @@ namespace Fiscal.VikiPrint
                     }
 
                     // Document type 3 is the one used for refund receipts in this class.
-                    var openCheckResult = OpenCheck(3, receipt.Cashier);
+                    var openCheckResult = OpenCheck((byte)VikiPrintData.VikiPrintDocumentType.DOC_TYPE_RETURN, receipt.Cashier);
                     if (openCheckResult.Code != ResultCode.Ok)
                         return openCheckResult;
 
@@ -441,7 +441,7 @@ namespace Fiscal.VikiPrint
             {
                 lock (_locker)
                 {
-                    var openCheckResult = OpenCheck(4, "Кассир");
+                    var openCheckResult = OpenCheck((byte)VikiPrintData.VikiPrintDocumentType.DOC_TYPE_INCOME, "Кассир");
                     if (openCheckResult.Code != ResultCode.Ok)
                         return openCheckResult;
 
@@ -464,7 +464,7 @@ namespace Fiscal.VikiPrint
             {
                 lock (_locker)
                 {
-                    var openCheckResult = OpenCheck(5, "Кассир");
+                    var openCheckResult = OpenCheck((byte)VikiPrintData.VikiPrintDocumentType.DOC_TYPE_OUTCOME, "Кассир");
                     if (openCheckResult.Code != ResultCode.Ok)
                         return openCheckResult;
 
@@ -629,7 +629,7 @@ namespace Fiscal.VikiPrint
                     if(shiftExpired.Value)
                         return FiscalResult.Fail(ResultCode.OtherError,-3822, FiscalStrings.SessionExpired, null);
 
-                    var openCheckResult = OpenCheck(1, "Кассир");
+                    var openCheckResult = OpenCheck((byte)VikiPrintData.VikiPrintDocumentType.DOC_TYPE_SERVICE, "Кассир");
                     if (openCheckResult.Code != ResultCode.Ok)
                         return openCheckResult;
 
@@ -684,7 +684,7 @@ namespace Fiscal.VikiPrint
                     // OpenCheck succeeds.
                     if (!_serviceDocumentOpened)
                     {
-                        var openCheckResult = OpenCheck(1, "Кассир");
+                        var openCheckResult = OpenCheck((byte)VikiPrintData.VikiPrintDocumentType.DOC_TYPE_SERVICE, "Кассир");
                         if (openCheckResult.Code != ResultCode.Ok)
                             return openCheckResult;
                         _serviceDocumentOpened = true;
@@ -740,7 +740,7 @@ namespace Fiscal.VikiPrint
 
                     if (!_serviceDocumentOpened)
                     {
-                        var openCheckResult = OpenCheck(1, "Кассир");
+                        var openCheckResult = OpenCheck((byte)VikiPrintData.VikiPrintDocumentType.DOC_TYPE_SERVICE, "Кассир");
                         if (openCheckResult.Code != ResultCode.Ok)
                             return openCheckResult;
                         _serviceDocumentOpened = true;
