@@ -173,17 +173,17 @@ namespace Fiscal.VikiPrint.Windows
             int fatalStatus = 0;
             int currentFlagsStatus = 0;
             int documentStatus = 0;
-            // Task.Factory.Run appears to be the Nito.AsyncEx TaskFactory extension. The native
+            // Task.Factory.Run is the Nito.AsyncEx TaskFactory extension. The native
             // call runs on the pool so a hung port cannot block the caller past the timeout.
             var taskForStatus = Task.Factory.Run(() => PiritLibDriver.getStatusFlags(out fatalStatus, out currentFlagsStatus, out documentStatus));
 
             // A 7000 ms wait. If it times out, the native call keeps running in the background and
             // writes the captured locals later, but this method no longer reads them.
-            await Task.WhenAny(taskForStatus, Task.Delay(7000)).ConfigureAwait(false);
+            await Task.WhenAny(taskForStatus, Task.Delay(VikiPrintData.VIKI_GET_STATUS_TIMEOUT)).ConfigureAwait(false);
 
             if (!taskForStatus.IsCompleted || taskForStatus.IsCanceled || taskForStatus.IsFaulted)
             {
-                return FiscalResult.Fail<bool>(ResultCode.OtherError, -228, "Нет связи с ВИКИ", String.Empty);
+                return FiscalResult.Fail<bool>(ResultCode.OtherError, -228, VikiPrintData.VIKI_PRINT_NO_CONNECTION, String.Empty);
             }
 
             if (taskForStatus.Result == 0)
@@ -205,7 +205,7 @@ namespace Fiscal.VikiPrint.Windows
             }
             else
             {
-                return FiscalResult.Fail<bool>(ResultCode.OtherError, -228, "Нет связи с ВИКИ", String.Empty);
+                return FiscalResult.Fail<bool>(ResultCode.OtherError, -228, VikiPrintData.VIKI_PRINT_NO_CONNECTION, String.Empty);
             }
         }
         #region Светофор
