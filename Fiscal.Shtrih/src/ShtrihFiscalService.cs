@@ -33,7 +33,7 @@ namespace Fiscal.Shtrih
         {
             _printer = shtrihFiscalPrinter ?? throw new ArgumentNullException(nameof(shtrihFiscalPrinter));
             _fiscalSettingsRepository = fiscalSettingsRepository ?? throw new ArgumentNullException(nameof(fiscalSettingsRepository));
-            _fiscalSettingsRepository.ShtrihConnectSettingsChanged += FiscalSettingsRepositoryOnAtolConnectSettingsChanged;
+            _fiscalSettingsRepository.ShtrihConnectSettingsChanged += FiscalSettingsRepositoryOnShtrihConnectSettingsChanged;
             _fiscalSettingsRepository.PrintDocumentOnOpenSessionChanged += FiscalSettingsRepositoryOnPrintDocumentOnOpenSessionChanged;
             _fiscalSettingsRepository.ClicheChanged += FiscalSettingsRepositoryOnClicheChanged;
         }
@@ -56,7 +56,7 @@ namespace Fiscal.Shtrih
             }
         }
 
-        private void FiscalSettingsRepositoryOnAtolConnectSettingsChanged(object sender, EventArgs eventArgs)
+        private void FiscalSettingsRepositoryOnShtrihConnectSettingsChanged(object sender, EventArgs eventArgs)
         {
             lock (_locker)
             {
@@ -77,7 +77,7 @@ namespace Fiscal.Shtrih
         /// <returns></returns>
         public Task<FiscalResult> PrintSaleReceipt(Receipt receipt, bool fz54, bool discountInsideProductPrice, bool needPrint)
         {
-            return PrintReceipt(receipt, FiscalPrinterConst.FptrAcGrd);
+            return PrintReceipt(receipt, FiscalPrinterConst.FptrRtSales);
         }
 
         /// <summary>
@@ -90,7 +90,7 @@ namespace Fiscal.Shtrih
         /// <returns></returns>
         public Task<FiscalResult> PrintRefundReceipt(Receipt receipt, bool fz54, bool discountInsideProductPrice, bool needPrint)
         {
-            return PrintReceipt(receipt, FiscalPrinterConst.FptrAcPlz);
+            return PrintReceipt(receipt, FiscalPrinterConst.FptrRtRefund);
         }
 
         /// <summary>
@@ -197,7 +197,7 @@ namespace Fiscal.Shtrih
                             if (_printer.CapOrderAdjustmentFirst && receiptPosition.Discount != decimal.Zero)
                             {
                                 _printer.PrintRecItemAdjustment(
-                                    FiscalPrinterConst.FptrAcBrc,
+                                    FiscalPrinterConst.FptrAtAmountDiscount,
                                     FiscalStrings.Discount,
                                     ToJposDiscount(receiptPosition.Discount),
                                     0);
@@ -207,7 +207,7 @@ namespace Fiscal.Shtrih
                             // FiscalResult.
                             switch (fptrRtType)
                             {
-                                case FiscalPrinterConst.FptrAcGrd:
+                                case FiscalPrinterConst.FptrRtSales:
                                     // Every amount is converted to integer device units, for example
                                     // 12.50 with 2 decimal places gives 1250.
                                     _printer.PrintRecItem(
@@ -218,7 +218,7 @@ namespace Fiscal.Shtrih
                                         ToJposMoney(receiptPosition.UnitPrice),
                                         "");
                                     break;
-                                case FiscalPrinterConst.FptrAcPlz:
+                                case FiscalPrinterConst.FptrRtRefund:
                                     _printer.PrintRecItemRefund(
                                         receiptPosition.Name,
                                         ToJposMoney(receiptPosition.NetPrice),
@@ -235,7 +235,7 @@ namespace Fiscal.Shtrih
                             if (!_printer.CapOrderAdjustmentFirst && receiptPosition.Discount != decimal.Zero)
                             {
                                 _printer.PrintRecItemAdjustment(
-                                    FiscalPrinterConst.FptrAcBrc,
+                                    FiscalPrinterConst.FptrAtAmountDiscount,
                                     FiscalStrings.Discount,
                                     ToJposDiscount(receiptPosition.Discount),
                                     0);
@@ -318,9 +318,9 @@ namespace Fiscal.Shtrih
         {
             // The separator is three PrintLine calls with fixed argument values; the same values
             // are used on every receipt.
-            _printer.PrintLine(SmFptrConst.FmtotalsLastFiscalization, 5);
-            _printer.PrintLine(SmFptrConst.FmtotalsAllFiscalizations, 3);
-            _printer.PrintLine(SmFptrConst.FmtotalsLastFiscalization, 5);
+            _printer.PrintLine(SmFptrConst.SmfptrLineTypeWhite, 5);
+            _printer.PrintLine(SmFptrConst.SmfptrLineTypeBlack, 3);
+            _printer.PrintLine(SmFptrConst.SmfptrLineTypeWhite, 5);
         }
 
         /// <summary>
@@ -401,7 +401,7 @@ namespace Fiscal.Shtrih
                 try
                 {
                     // Blank stored settings fall back to the printer's default settings string.
-                    var atolConnectSettings = JsonConvert.DeserializeObject<ShtrihSettings>(
+                    var shtrihConnectSettings = JsonConvert.DeserializeObject<ShtrihSettings>(
                         string.IsNullOrWhiteSpace(_fiscalSettingsRepository.ShtrihConnectSettings) ? GetDefaultShtrihConnectSettings()
                             : _fiscalSettingsRepository.ShtrihConnectSettings
                     );
@@ -416,11 +416,11 @@ namespace Fiscal.Shtrih
                     }
                     // Each property is both added and modified, so the value ends up set whether
                     // or not the entry already had it.
-                    jposEntry.AddProperty("portName", atolConnectSettings.PortName);
-                    jposEntry.ModifyPropertyValue("portName", atolConnectSettings.PortName);
-                    jposEntry.AddProperty("protocolType", $"{(int) atolConnectSettings.ProtocolType}");
-                    jposEntry.ModifyPropertyValue("protocolType", $"{(int) atolConnectSettings.ProtocolType}");
-                    _printer.ConfigurePortType(jposEntry, atolConnectSettings);
+                    jposEntry.AddProperty("portName", shtrihConnectSettings.PortName);
+                    jposEntry.ModifyPropertyValue("portName", shtrihConnectSettings.PortName);
+                    jposEntry.AddProperty("protocolType", $"{(int) shtrihConnectSettings.ProtocolType}");
+                    jposEntry.ModifyPropertyValue("protocolType", $"{(int) shtrihConnectSettings.ProtocolType}");
+                    _printer.ConfigurePortType(jposEntry, shtrihConnectSettings);
                     Cliche cliche = _fiscalSettingsRepository.Cliche;
                     // Stored header and trailer lines are set to 0 in the entry before opening;
                     // the cliche is written line by line after the device is enabled.
@@ -429,9 +429,9 @@ namespace Fiscal.Shtrih
                     jposEntry.AddProperty("numTrailerLines", "0");
                     jposEntry.ModifyPropertyValue("numTrailerLines", "0");
                     // Close ECR if it is not already closed
-                    if (_printer.State != JposConst.JposBcNibble)
+                    if (_printer.State != JposConst.JposSClosed)
                     {
-                        // Close is called only when State differs from JposBcNibble, so a
+                        // Close is called only when State differs from JposSClosed, so a
                         // reconnect always starts from a closed device.
                         _printer.Close();
                     }
@@ -498,10 +498,10 @@ namespace Fiscal.Shtrih
         {
             switch ((JposConst)jposException.ErrorCode)
             {
-                case JposConst.JposBcNone:
+                case JposConst.JposSuccess:
                     return ResultCode.Ok;
                 case JposConst.JposEExtended:
-                    if (jposException.ErrorCodeExtended == 224)
+                    if (jposException.ErrorCodeExtended == (int)FiscalPrinterConst.JposEfptrDayEndRequired)
                         return ResultCode.OverSessionError;
                     else
                         return ResultCode.OtherError;
@@ -642,7 +642,7 @@ namespace Fiscal.Shtrih
                         // Cash in and cash out are both fiscal receipts holding one cash line and
                         // no stored header or trailer; only the receipt type differs.
                         _printer.ResetPrinter();
-                        _printer.FiscalReceiptType = FiscalPrinterConst.FptrAcBrc;
+                        _printer.FiscalReceiptType = FiscalPrinterConst.FptrRtCashIn;
                         _printer.BeginFiscalReceipt(false);
                         _printer.PrintRecCash(ToJposMoney(summ));
                         _printer.EndFiscalReceipt(false);
@@ -660,7 +660,7 @@ namespace Fiscal.Shtrih
                     return RunFiscalOperation(() =>
                     {
                         _printer.ResetPrinter();
-                        _printer.FiscalReceiptType = FiscalPrinterConst.FptrAcBgl;
+                        _printer.FiscalReceiptType = FiscalPrinterConst.FptrRtCashOut;
                         _printer.BeginFiscalReceipt(false);
                         _printer.PrintRecCash(ToJposMoney(summ));
                         _printer.EndFiscalReceipt(false);
@@ -960,11 +960,11 @@ namespace Fiscal.Shtrih
         {
             lock (_locker)
             {
-                _fiscalSettingsRepository.ShtrihConnectSettingsChanged -= FiscalSettingsRepositoryOnAtolConnectSettingsChanged;
+                _fiscalSettingsRepository.ShtrihConnectSettingsChanged -= FiscalSettingsRepositoryOnShtrihConnectSettingsChanged;
                 _fiscalSettingsRepository.PrintDocumentOnOpenSessionChanged -= FiscalSettingsRepositoryOnPrintDocumentOnOpenSessionChanged;
                 _fiscalSettingsRepository.ClicheChanged -= FiscalSettingsRepositoryOnClicheChanged;
                 // Close ECR if it is not already closed; closing also releases the claim
-                if (_printer.State != JposConst.JposBcNibble)
+                if (_printer.State != JposConst.JposSClosed)
                 {
                     _printer.Close();
                 }
