@@ -137,7 +137,7 @@ namespace Ucs
             }
 
             // The amount is in kopecks, padded to twelve digits; 1550 becomes "000000001550".
-            var sumOfOperation = money.ToString("D" + 12.ToString());
+            var sumOfOperation = money.ToString("D12");
             var message = UcsMessage.CreateMessage(UcsOperationType.Payment, _terminalId, "0C", sumOfOperation);
 
             var timeout = 10;
@@ -154,7 +154,7 @@ namespace Ucs
             while ((await MakePaymentRequest(message, timeout).ConfigureAwait(false)) is var result && result.Success && !operationCancelled)
             {
                 response = UcsMessage.ParseMessage(result.Data);
-                if (response.OperationType.ToString() == UcsOperationType.InitialResponseOK.ToString())
+                if (response.OperationType == UcsOperationType.InitialResponseOK)
                 {
                     ShowMessageOnForm(form, UcsResource.card_pending);
                     // Both lines set the title. The second, localized one is shown last and
@@ -170,7 +170,7 @@ namespace Ucs
                     continue;
                 }
 
-                if (response.OperationType.ToString() == UcsOperationType.PrintLine.ToString())
+                if (response.OperationType == UcsOperationType.PrintLine)
                 {
                     timeout = 10;
                     // The first data character marks the line: '0' means more lines follow and '1'
@@ -198,7 +198,7 @@ namespace Ucs
 
                 // Any reply that is not a print line brings the next wait back to 30 seconds.
                 timeout = 30;
-                if (response.OperationType.ToString() == UcsOperationType.AuthorizationResponse.ToString())
+                if (response.OperationType == UcsOperationType.AuthorizationResponse)
                 {
                     var ucsresponseMessage = new UcsAuthorisationResponse(result.Data);
                     rrn = ucsresponseMessage.UniqueReferenceNumber;
@@ -215,7 +215,7 @@ namespace Ucs
                     await Task.Delay(3000).ConfigureAwait(false);
                     continue;
                 }
-                if (response.OperationType.ToString() == UcsOperationType.InitialResponseErrorParsingRequest.ToString())
+                if (response.OperationType == UcsOperationType.InitialResponseErrorParsingRequest)
                 {
                     ShowTitleOnForm(form, UcsResource.terminal_response);
                     ShowMessageOnForm(form, response.Data);
@@ -226,7 +226,7 @@ namespace Ucs
                     Directory.SetCurrentDirectory(_appWorkingDir);
                     return GetUcsResult(false, string.IsNullOrWhiteSpace(response.Data) ? UcsResource.error_run_operation_again : response.Data, new PaymentResult { Rrn = rrn, PrintCheckResult = null });
                 }
-                if (response.OperationType.ToString() == UcsOperationType.InitialResponseRequiresLoginFirst.ToString())
+                if (response.OperationType == UcsOperationType.InitialResponseRequiresLoginFirst)
                 {
                     ShowMessageOnForm(form, UcsResource.please_wait);
                     await Task.Delay(3000).ConfigureAwait(false);
@@ -488,7 +488,7 @@ namespace Ucs
                 // Every other call sends an empty message to read the next reply.
                 message = string.Empty;
                 response = UcsMessage.ParseMessage(result.Data);
-                if (response.OperationType.ToString() == UcsOperationType.PrintLine.ToString())
+                if (response.OperationType == UcsOperationType.PrintLine)
                 {
                     timeout = 10;
                     if (response.Data[0] == '0')
@@ -509,7 +509,7 @@ namespace Ucs
                     continue;
                 }
 
-                if (response.OperationType.ToString() == UcsOperationType.InitialResponseErrorParsingRequest.ToString())
+                if (response.OperationType == UcsOperationType.InitialResponseErrorParsingRequest)
                 {
                     ShowTitleOnForm(form, UcsResource.terminal_response);
                     ShowMessageOnForm(form, response.Data);
@@ -517,7 +517,7 @@ namespace Ucs
                     Destroy();
                     return GetUcsResult(false, response?.Data, string.Empty);
                 }
-                if (response.OperationType.ToString() == UcsOperationType.InitialResponseRequiresLoginFirst.ToString())
+                if (response.OperationType == UcsOperationType.InitialResponseRequiresLoginFirst)
                 {
                     ShowMessageOnForm(form, UcsResource.please_wait);
                     await Task.Delay(3000).ConfigureAwait(false);
@@ -593,7 +593,7 @@ namespace Ucs
             {
                 message = string.Empty;
                 response = UcsMessage.ParseMessage(result.Data);
-                if (response.OperationType.ToString() == UcsOperationType.PrintLine.ToString())
+                if (response.OperationType == UcsOperationType.PrintLine)
                 {
                     timeout = 10;
                     if (response.Data[0] == '0')
@@ -614,7 +614,7 @@ namespace Ucs
                     continue;
                 }
 
-                if (response.OperationType.ToString() == UcsOperationType.InitialResponseErrorParsingRequest.ToString())
+                if (response.OperationType == UcsOperationType.InitialResponseErrorParsingRequest)
                 {
                     ShowTitleOnForm(form, UcsResource.terminal_response);
                     ShowMessageOnForm(form, response.Data);
@@ -622,7 +622,7 @@ namespace Ucs
                     Destroy();
                     return GetUcsResult(false, response?.Data, string.Empty);
                 }
-                if (response.OperationType.ToString() == UcsOperationType.InitialResponseRequiresLoginFirst.ToString())
+                if (response.OperationType == UcsOperationType.InitialResponseRequiresLoginFirst)
                 {
                     ShowMessageOnForm(form, UcsResource.please_wait);
                     await Task.Delay(3000).ConfigureAwait(false);
@@ -695,7 +695,7 @@ namespace Ucs
             {
                 message = string.Empty;
                 response = UcsMessage.ParseMessage(result.Data);
-                if (response.OperationType.ToString() == UcsOperationType.PrintLine.ToString())
+                if (response.OperationType == UcsOperationType.PrintLine)
                 {
                     timeout = 10;
                     if (response.Data[0] == '0')
@@ -716,7 +716,7 @@ namespace Ucs
                     continue;
                 }
 
-                if (response.OperationType.ToString() == UcsOperationType.InitialResponseErrorParsingRequest.ToString())
+                if (response.OperationType == UcsOperationType.InitialResponseErrorParsingRequest)
                 {
                     ShowTitleOnForm(form, UcsResource.terminal_response);
                     ShowMessageOnForm(form, response.Data);
@@ -724,7 +724,7 @@ namespace Ucs
                     Destroy();
                     return GetUcsResult(false, response?.Data, string.Empty);
                 }
-                if (response.OperationType.ToString() == UcsOperationType.InitialResponseRequiresLoginFirst.ToString())
+                if (response.OperationType == UcsOperationType.InitialResponseRequiresLoginFirst)
                 {
                     ShowMessageOnForm(form, UcsResource.please_wait);
                     await Task.Delay(3000).ConfigureAwait(false);
@@ -801,7 +801,7 @@ namespace Ucs
             {
                 message = string.Empty;
                 response = UcsMessage.ParseMessage(result.Data);
-                if (response.OperationType.ToString() == UcsOperationType.PrintLine.ToString())
+                if (response.OperationType == UcsOperationType.PrintLine)
                 {
                     timeout = 10;
                     if (response.Data[0] == '0')
@@ -822,7 +822,7 @@ namespace Ucs
                     continue;
                 }
 
-                if (response.OperationType.ToString() == UcsOperationType.InitialResponseErrorParsingRequest.ToString())
+                if (response.OperationType == UcsOperationType.InitialResponseErrorParsingRequest)
                 {
                     ShowTitleOnForm(form, UcsResource.terminal_response);
                     ShowMessageOnForm(form, response.Data);
@@ -830,7 +830,7 @@ namespace Ucs
                     Destroy();
                     return GetUcsResult(false, response?.Data, string.Empty);
                 }
-                if (response.OperationType.ToString() == UcsOperationType.InitialResponseRequiresLoginFirst.ToString())
+                if (response.OperationType == UcsOperationType.InitialResponseRequiresLoginFirst)
                 {
                     ShowMessageOnForm(form, UcsResource.please_wait);
                     await Task.Delay(3000).ConfigureAwait(false);
@@ -921,7 +921,7 @@ namespace Ucs
             }
             // For 10000 paid and 3000 refunded this gives "000000010000000000007000". For a full
             // refund only the twelve-digit original sum is sent.
-            var sumOfOperation = allMoney.ToString("D" + 12.ToString()) + (moneyAfterRefund > 0 ? moneyAfterRefund.ToString("D" + 12.ToString()) : string.Empty);
+            var sumOfOperation = allMoney.ToString("D12") + (moneyAfterRefund > 0 ? moneyAfterRefund.ToString("D12") : string.Empty);
 
             var timeout = 10;
             UcsMessage response = null;
@@ -934,7 +934,7 @@ namespace Ucs
             // A reversal of the sale is used only for a full refund with a known rrn. A partial
             // refund, or one with no rrn, is sent as a credit of the refund amount.
             if (moneyForRefund != allMoney || string.IsNullOrWhiteSpace(rrn))
-                message = UcsMessage.CreateMessage(UcsOperationType.Credit, _terminalId, "0C", moneyForRefund.ToString("D" + 12.ToString()));
+                message = UcsMessage.CreateMessage(UcsOperationType.Credit, _terminalId, "0C", moneyForRefund.ToString("D12"));
             else
                 message = UcsMessage.CreateMessage(UcsOperationType.ReversalOfSale, _terminalId, moneyAfterRefund > 0 ? "24" : "18", rrn + sumOfOperation);
 
@@ -944,14 +944,14 @@ namespace Ucs
             {
                 response = UcsMessage.ParseMessage(result.Data);
 
-                if (response.OperationType.ToString() == UcsOperationType.InitialResponseOK.ToString())
+                if (response.OperationType == UcsOperationType.InitialResponseOK)
                 {
                     message = string.Empty;
                     timeout = 30;
                     continue;
                 }
 
-                if (response.OperationType.ToString() == UcsOperationType.PrintLine.ToString())
+                if (response.OperationType == UcsOperationType.PrintLine)
                 {
                     timeout = 10;
                     if (response.Data[0] == '0')
@@ -972,7 +972,7 @@ namespace Ucs
                 }
 
                 timeout = 30;
-                if (response.OperationType.ToString() == UcsOperationType.AuthorizationResponse.ToString())
+                if (response.OperationType == UcsOperationType.AuthorizationResponse)
                 {
                     var ucsresponseMessage = new UcsAuthorisationResponse(result.Data);
                     // Operation type "9" is shown as a reversal made only on the terminal and
@@ -996,7 +996,7 @@ namespace Ucs
                 }
                 // If the terminal cannot find the original transaction, the session is restarted
                 // and the refund is sent again as a credit of the refund amount.
-                if (response.OperationType.ToString() == UcsOperationType.InitialResponseNoPreviousTransactionWithThisNumber.ToString())
+                if (response.OperationType == UcsOperationType.InitialResponseNoPreviousTransactionWithThisNumber)
                 {
                     _ucsApi.eftp_destroy(_pvSelf);
                     _ucsApi.Free();
@@ -1004,10 +1004,10 @@ namespace Ucs
                     await Task.Delay(3000).ConfigureAwait(false);
                     _ucsApi.Load(@"C:\UCS\BIN");
                     _pvSelf = _ucsApi.eftp_create(@"micromgl.cfg");
-                    message = UcsMessage.CreateMessage(UcsOperationType.Credit, _terminalId, "0C", moneyForRefund.ToString("D" + 12.ToString()));
+                    message = UcsMessage.CreateMessage(UcsOperationType.Credit, _terminalId, "0C", moneyForRefund.ToString("D12"));
                     continue;
                 }
-                if (response.OperationType.ToString() == UcsOperationType.InitialResponseErrorParsingRequest.ToString())
+                if (response.OperationType == UcsOperationType.InitialResponseErrorParsingRequest)
                 {
                     ShowTitleOnForm(form, UcsResource.terminal_response);
                     ShowMessageOnForm(form, response.Data);
@@ -1015,7 +1015,7 @@ namespace Ucs
                     new Thread(() => form.SetButtonEnabled(UcsForm.UcsFormButton.Cancel, true)).Start();
                     return GetUcsResult(false, string.IsNullOrWhiteSpace(response.Data) ? UcsResource.error_run_operation_again : response.Data, new PaymentResult { Rrn = rrn, PrintCheckResult = null });
                 }
-                if (response.OperationType.ToString() == UcsOperationType.InitialResponseRequiresLoginFirst.ToString())
+                if (response.OperationType == UcsOperationType.InitialResponseRequiresLoginFirst)
                 {
                     ShowMessageOnForm(form, UcsResource.please_wait);
                     await Task.Delay(3000).ConfigureAwait(false);
@@ -1303,7 +1303,7 @@ namespace Ucs
             if (form == null)
                 return;
 
-            if (message.OperationType.ToString() == UcsOperationType.InitialResponseRequiresLoginFirst.ToString())
+            if (message.OperationType == UcsOperationType.InitialResponseRequiresLoginFirst)
             {
                 await Task.Delay(3000);
                 ShowMessageOnForm(form, UcsResource.please_wait);
@@ -1318,7 +1318,7 @@ namespace Ucs
                 }
                 return;
             }
-            if (message.OperationType.ToString() == UcsOperationType.InitialResponseErrorParsingRequest.ToString())
+            if (message.OperationType == UcsOperationType.InitialResponseErrorParsingRequest)
             {
                 ShowMessageOnForm(form, string.Format(UcsResource.error_parsing_request_with_data, message.Data));
                 await Task.Delay(3000).ConfigureAwait(false);
@@ -1384,8 +1384,7 @@ namespace Ucs
         /// </summary>
         private string GetDataLength(string data)
         {
-            var dl = data.Length;
-            var result = dl.ToString("X");
+            var result = data.Length.ToString("X");
             if (result.Length > 1)
             {
                 if (result.Length <= 2)
