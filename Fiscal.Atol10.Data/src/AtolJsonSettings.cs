@@ -31,7 +31,8 @@ namespace Fiscal.Atol10.Data
         /// </summary>
         public static AtolJsonSettings GetDefaultSettings()
         {
-            var result = new AtolJsonSettings()
+            // Example: Model "500", port 1, 8 bits at 115200 baud, with USB path "auto".
+            return new AtolJsonSettings()
             {
                 AccessPassword = string.Empty,
                 AutoDisableBluetooth = false,
@@ -51,8 +52,6 @@ namespace Fiscal.Atol10.Data
                 UsbDevicePath = "auto",
                 UserPassword = string.Empty
             };
-            // Example: Model "500", port 1, 8 bits at 115200 baud, with USB path "auto".
-            return result;
         }
     }
 }

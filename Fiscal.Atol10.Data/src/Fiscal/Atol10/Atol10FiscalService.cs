@@ -543,10 +543,10 @@ namespace Fiscal.Atol10
         {
             return Task.Factory.StartNew(() =>
             {
-                var cashIncome = new CashOutcome(){ CashSum = summ };
+                var cashOutcome = new CashOutcome(){ CashSum = summ };
                 lock (_locker)
                 {
-                    return (FiscalResult)ProcessJson<CashOutcomeResult>(cashIncome);
+                    return (FiscalResult)ProcessJson<CashOutcomeResult>(cashOutcome);
                 }
             });
         }
