@@ -29,7 +29,7 @@ namespace Fiscal.Atol10.Windows
         private char _separatorSymbol = '—';
 
         [DllImport("kernel32.dll")]
-        private static extern bool LoadLibraryA(string hModule);
+        private static extern bool LoadLibraryA(string lpLibFileName);
 
         public WindowsAtol10FiscalService(IFiscalSettingsRepository fiscalSettingsRepository, IComPortsService comPortsService) : base(fiscalSettingsRepository, comPortsService)
         {
@@ -83,7 +83,7 @@ namespace Fiscal.Atol10.Windows
                 _fptr.utilMapping();
                 return FiscalResult.Ok(JsonConvert.DeserializeObject<Atol10SettingsElement[]>(_fptr.getParamString(65653)));
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return FiscalResult.Fail<Atol10SettingsElement[]>(
                     GetResultCode(_fptr.errorCode()), _fptr.errorCode(),
@@ -99,7 +99,7 @@ namespace Fiscal.Atol10.Windows
                 _fptr.utilMapping();
                 return FiscalResult.Ok(JsonConvert.DeserializeObject<Atol10SettingsElement[]>(_fptr.getParamString(65653)));
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return FiscalResult.Fail<Atol10SettingsElement[]>(
                     GetResultCode(_fptr.errorCode()), _fptr.errorCode(),
@@ -115,7 +115,7 @@ namespace Fiscal.Atol10.Windows
                 _fptr.utilMapping();
                 return FiscalResult.Ok(JsonConvert.DeserializeObject<Atol10SettingsElement[]>(_fptr.getParamString(65653)));
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return FiscalResult.Fail<Atol10SettingsElement[]>(
                     GetResultCode(_fptr.errorCode()), _fptr.errorCode(),
@@ -131,7 +131,7 @@ namespace Fiscal.Atol10.Windows
                 _fptr.utilMapping();
                 return FiscalResult.Ok(JsonConvert.DeserializeObject<Atol10SettingsElement[]>(_fptr.getParamString(65653)));
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return FiscalResult.Fail<Atol10SettingsElement[]>(
                     GetResultCode(_fptr.errorCode()), _fptr.errorCode(),
@@ -147,7 +147,7 @@ namespace Fiscal.Atol10.Windows
                 _fptr.utilMapping();
                 return FiscalResult.Ok(JsonConvert.DeserializeObject<Atol10SettingsElement[]>(_fptr.getParamString(65653)));
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return FiscalResult.Fail<Atol10SettingsElement[]>(
                     GetResultCode(_fptr.errorCode()), _fptr.errorCode(),
@@ -163,7 +163,7 @@ namespace Fiscal.Atol10.Windows
                 _fptr.utilMapping();
                 return FiscalResult.Ok(JsonConvert.DeserializeObject<Atol10SettingsElement[]>(_fptr.getParamString(65653)));
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return FiscalResult.Fail<Atol10SettingsElement[]>(
                     GetResultCode(_fptr.errorCode()), _fptr.errorCode(),
@@ -179,7 +179,7 @@ namespace Fiscal.Atol10.Windows
                 _fptr.utilMapping();
                 return FiscalResult.Ok(JsonConvert.DeserializeObject<Atol10SettingsElement[]>(_fptr.getParamString(65653)));
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return FiscalResult.Fail<Atol10SettingsElement[]>(
                     GetResultCode(_fptr.errorCode()), _fptr.errorCode(),
@@ -293,7 +293,7 @@ namespace Fiscal.Atol10.Windows
         {
             // This stays 0 unless FFD 1.2 validation runs below. Under FFD 1.05 or 1.1 it is never
             // sent.
-            uint markCode = 0;
+            uint validationResult = 0;
             // Under FFD 1.2 the marking code is validated before the item is registered. The
             // status read at the end of validation is passed to registration further down.
             if (!string.IsNullOrWhiteSpace(markingCode) && _ffdVersion == FfdVersion.Ffd1_2)
@@ -317,7 +317,7 @@ namespace Fiscal.Atol10.Windows
                         break;
                 }
                 while ((DateTime.Now - validationStart).TotalMilliseconds <= validationTimeoutMs);
-                markCode = _fptr.getParamInt(65886);
+                validationResult = _fptr.getParamInt(65886);
                 _fptr.acceptMarkingCode();
             }
             _fptr.setParam(65631, productName);
@@ -362,7 +362,7 @@ namespace Fiscal.Atol10.Windows
                     _fptr.setParam(1214, 4u);
                     _fptr.setParam(65760,  markingCode);
                     _fptr.setParam(65846, checkType == Atol10CheckType.SellReturn ? 3 : 1);
-                    _fptr.setParam(65886, markCode);
+                    _fptr.setParam(65886, validationResult);
                     _fptr.setParam(65852, 0u);
                 }else if (_ffdVersion == FfdVersion.Ffd1_05 || _ffdVersion == FfdVersion.Ffd1_1)
                 {
@@ -832,9 +832,9 @@ namespace Fiscal.Atol10.Windows
         /// Codes 68 and -3822 both mean the shift has expired. Every other nonzero code is
         /// reported as a general device error.
         /// </summary>
-        private ResultCode GetResultCode(int rawResultCore)
+        private ResultCode GetResultCode(int rawResultCode)
         {
-            switch (rawResultCore)
+            switch (rawResultCode)
             {
                 case 68:
                 case -3822:
