@@ -10,7 +10,7 @@ using Api = PilotNt.PilotNtApi.GlobalMembers;
 
 namespace Tests
 {
-    // Calls the pilot_nt.dll bindings over the libpilot_nt.so stand-in, as a caller of 016 does.
+    // Calls the pilot_nt.dll bindings over the libpilot_nt.so stand-in, as a caller of PilotNt does.
     public class PilotNtTests : IDisposable
     {
         private readonly string _journal = Path.Combine(Path.GetTempPath(), "pilot_nt_" + Guid.NewGuid() + ".log");
